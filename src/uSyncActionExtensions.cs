@@ -24,6 +24,12 @@ public static class uSyncActionExtensions
         => actions?.Where(x => x.Success == true) ?? Enumerable.Empty<uSyncAction>();
 
 
+    /// <summary>
+    ///  number of actions that make a change (null counts as none).
+    /// </summary>
+    public static int CountChanges(this IEnumerable<uSyncAction>? actions)
+        => actions?.Count(x => x.Change > ChangeType.NoChange) ?? 0;
+
     public static IEnumerable<uSyncAction> OfChangeType(
         this IEnumerable<uSyncAction>? actions, ChangeType changeType)
         => actions?.Where(x => x.Change == changeType) ?? Enumerable.Empty<uSyncAction>();

@@ -54,7 +54,7 @@ public class ContentHostNameChecker : ISyncDependencyChecker<IContent>, ISyncDep
                     {
                         Name = domain.DomainName,
                         Order = DependencyOrders.Domain,
-                        Udi = Udi.Create(Umbraco.Cms.Core.Constants.UdiEntityType.Domain, domain.Key),
+                        Udi = Udi.Create(uSyncExpansions.EntityTypes.Domains, domain.Key),
                         Flags = flags,
                         Level = 0
                     });

@@ -29,4 +29,12 @@ public class uSyncRestoreTreeController : TreeController
         : base(localizedTextService, umbracoApiControllerTypeCollection, eventAggregator)
     {
     }
+
+    /// <inheritdoc/>
+    protected override ActionResult<MenuItemCollection?>? GetMenuForNode(string id, [ModelBinder(typeof(HttpQueryStringModelBinder))] FormCollection queryStrings)
+        => throw new NotSupportedException("The restore tree has no menu");
+
+    /// <inheritdoc/>
+    protected override ActionResult<TreeNodeCollection?>? GetTreeNodes(string id, [ModelBinder(typeof(HttpQueryStringModelBinder))] FormCollection queryStrings)
+        => throw new NotSupportedException("The restore tree has no nodes");
 }

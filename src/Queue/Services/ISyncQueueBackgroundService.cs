@@ -15,5 +15,5 @@ internal interface ISyncQueueBackgroundService
     /// <summary>
     /// process a single queue item (force it to the top of the queue) 
     /// </summary>
-    Task<Attempt<QueueProcessingResult>> ProcessQueueItem(Guid? referenceKey);
+    Task<Attempt<QueueProcessingResult>> ProcessQueueItem(Guid? referenceKey = null);
 }

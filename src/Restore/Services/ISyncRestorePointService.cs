@@ -50,9 +50,9 @@ public interface ISyncRestorePointService : ISyncService<RestorePoint>
     void DeleteByKey(Guid key);
 
     /// <summary>
-    ///  delete any older restore points (keeping the most recent dependent on the settings file)
+    ///  sync the table with the disk: add rows for restore zips that have none, remove rows whose zip is gone.
     /// </summary>
-    (int total, int deleted) Scan();
+    (int added, int removed) Scan();
 
     /// <summary>
     ///  Retrieve the restore point -> stored server side as a zip file.

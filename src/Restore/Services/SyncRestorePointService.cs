@@ -10,7 +10,6 @@ using Umbraco.Extensions;
 
 using uSync.BackOffice;
 using uSync.BackOffice.Services;
-using uSync.Expansions.Core.Events;
 using uSync.Expansions.Core.Extensions;
 using uSync.Expansions.Core.Notifications;
 using uSync.Expansions.Core.Physical;

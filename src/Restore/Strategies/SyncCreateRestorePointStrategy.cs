@@ -7,7 +7,6 @@ using Umbraco.Cms.Core;
 
 using uSync.BackOffice.SyncHandlers;
 using uSync.Expansions.Core.Physical;
-using uSync.Expansions.Core.Processing.Enums;
 using uSync.Expansions.Core.Processing.Models;
 using uSync.Expansions.Core.Processing.Services;
 using uSync.Expansions.Core.Processing.Strategy;
