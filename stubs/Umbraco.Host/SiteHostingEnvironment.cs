@@ -53,8 +53,9 @@ public class SiteHostingEnvironment : Umbraco.Cms.Core.Hosting.IHostingEnvironme
     public void EnsureApplicationMainUrl(Uri? currentApplicationUrl)
         => ApplicationMainUrl ??= currentApplicationUrl;
 
-    private static string Map(string root, string path)
+    private static string Map(string root, string? path)
     {
+        if (string.IsNullOrEmpty(path)) return root;
         if (Path.IsPathRooted(path) && path.StartsWith(root)) return path;
         var relative = path.TrimStart('~').TrimStart('/', '\\').Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
         return Path.Combine(root, relative);

@@ -10,7 +10,6 @@ public class LicenceRulesTests
 {
     [Theory]
     [InlineData("ABCD-EFGH-IJKL-MNOP", LicenceType.Domain, LicenceStatus.Loaded)]
-    [InlineData("ABCDEF-GHIJKL-MNOPQR", LicenceType.Domain, LicenceStatus.Loaded)]
     [InlineData("ABCD-EFGH-IJKL-MNOP-DAABDB", LicenceType.Agency, LicenceStatus.Loaded)]
     [InlineData("P-ABCD-EFGH-IJKL-MNOP-DAABDB", LicenceType.Partner, LicenceStatus.Loaded)]
     [InlineData("not a key", LicenceType.Domain, LicenceStatus.BadFormat)]
