@@ -67,6 +67,7 @@ namespace Umbraco.Extensions
                 builder.Config.GetConnectionString("umbracoDbDSN") ?? throw new InvalidOperationException("No umbracoDbDSN connection string"),
                 hostingEnvironment.MapPathContentRoot("~/umbraco/Data"));
             services.AddInMemoryUmbracoServices();
+            builder.WebhookEvents().Clear(); // no webhooks here: their firing service is Infrastructure's
 
             services.AddUnique<IRuntimeState, RunningRuntimeState>();
             services.AddUnique<IServerRoleAccessor, SingleServerRoleAccessor>();
