@@ -121,7 +121,7 @@ public interface ISyncHandler
 ///  Base for handlers of <typeparamref name="TObject"/> items; alias, name, folder, priority and
 ///  entity type come from <see cref="SyncHandlerAttribute"/>.
 /// </summary>
-public abstract class SyncHandlerBase<TObject, TService> : ISyncHandler
+public abstract partial class SyncHandlerBase<TObject, TService> : ISyncHandler
     where TObject : IEntity
 {
     protected readonly ILogger<SyncHandlerBase<TObject, TService>> logger;
@@ -177,12 +177,6 @@ public abstract class SyncHandlerBase<TObject, TService> : ISyncHandler
 
     public IEnumerable<uSyncAction> Export(Udi udi, string folder, HandlerSettings settings)
         => throw new NotSupportedException("Exporting items is not done by this stand-in yet.");
-
-    public IEnumerable<uSyncDependency> GetDependencies(Guid key, DependencyFlags flags)
-        => throw new NotSupportedException("Dependency lookup is not done by this stand-in yet.");
-
-    public IEnumerable<uSyncDependency> GetDependencies(int id, DependencyFlags flags)
-        => throw new NotSupportedException("Dependency lookup is not done by this stand-in yet.");
 
     /// <summary>
     ///  The file-name stem for an item: its key with guid names, otherwise its safe name.
