@@ -6,6 +6,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Umbraco.Cms.Core.DependencyInjection;
 using Umbraco.Extensions;
 
+using uSync.Expansions.Core.Licencing;
+
 namespace uSync.Expansions.Core.Tests;
 
 /// <summary>
@@ -39,11 +41,13 @@ public sealed class TestSite : IAsyncDisposable
     public static async Task<TestSite> StartAsync(string? root = null, IDictionary<string, string?>? settings = null)
     {
         root ??= NewRoot();
+        LicenceManager.ClearCachedLicence(); // a new site is a new process: nothing cached
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = root, ApplicationName = "uSync.Expansions.Core.Tests" });
         builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["ConnectionStrings:umbracoDbDSN"] = "Data Source=|DataDirectory|/Umbraco.sqlite.db;Cache=Shared;Foreign Keys=True;Pooling=True",
             ["Logging:LogLevel:Default"] = "Warning",
+            ["uSyncCheckLocal"] = "true", // remote licence checks go to this machine (where nothing answers)
         });
         if (settings != null) builder.Configuration.AddInMemoryCollection(settings);
         builder.WebHost.UseUrls("http://127.0.0.1:0");
