@@ -138,7 +138,7 @@ internal class SyncLogHealthCheck : HealthCheck
     private HealthCheckStatus CleanLogs(HealthCheckAction action)
     {
         if (action.ActionParameters.TryGetValue("daysToClean", out var value)
-            && value is int daysToClean)
+            && int.TryParse(value?.ToString(), out var daysToClean))
         {
             var oldIds = _syncLogEntryService.GetOldEntries(daysToClean).Select(x => x.Id).ToArray();
             _syncLogEntryService.Delete(oldIds);

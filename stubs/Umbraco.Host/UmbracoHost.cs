@@ -23,6 +23,7 @@ using Umbraco.Cms.Core.Composing;
 using Umbraco.Cms.Core.Configuration.Models;
 using Umbraco.Cms.Core.DependencyInjection;
 using Umbraco.Cms.Core.Events;
+using Umbraco.Cms.Core.HealthChecks;
 using Umbraco.Cms.Core.Logging;
 using Umbraco.Cms.Core.Notifications;
 using Umbraco.Cms.Core.Security;
@@ -68,6 +69,8 @@ namespace Umbraco.Extensions
                 hostingEnvironment.MapPathContentRoot("~/umbraco/Data"));
             services.AddInMemoryUmbracoServices();
             builder.WebhookEvents().Clear(); // no webhooks here: their firing service is Infrastructure's
+            foreach (var check in builder.TypeLoader.GetTypes<HealthCheck>().Where(x => x.Assembly == typeof(HealthCheck).Assembly))
+                builder.HealthChecks().Exclude(check); // Umbraco's own checks need services not stood in for here
 
             services.AddUnique<IRuntimeState, RunningRuntimeState>();
             services.AddUnique<IServerRoleAccessor, SingleServerRoleAccessor>();

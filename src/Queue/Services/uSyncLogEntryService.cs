@@ -185,8 +185,7 @@ public class uSyncLogEntryService : SyncBaseService<SyncLogEntry, SyncLogEntryDt
     private void Internal_SaveAndNotify(SyncLogEntry entry)
     {
         using var scope = scopeProvider.CreateCoreScope(autoComplete: true);
-        _repository.Save(entry);
-        _eventAggregator.Publish(new SyncLogEntrySavedNotification(entry));
+        _eventAggregator.Publish(new SyncLogEntrySavedNotification(_repository.Save(entry)));
 
     }
 
