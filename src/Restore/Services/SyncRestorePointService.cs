@@ -99,6 +99,7 @@ internal sealed class SyncRestorePointService : SyncBaseService<RestorePoint, Re
             {
                 _repository.Delete(existing.Id);
             }
+            scope.Complete();
         }
 
         // delete the archive and any restore folder that is present.
