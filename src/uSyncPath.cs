@@ -24,7 +24,7 @@ public static class uSyncPath
                 throw new ArgumentException("file is not in root path", nameof(file));
             }
 
-            return file[rootPath.Length..].TrimStart('\\');
+            return file[rootPath.Length..].TrimStart('\\', '/');
         }
 
         throw new ArgumentException($"mismatch [{rootPath}] [{file}]", nameof(file));

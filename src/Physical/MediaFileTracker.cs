@@ -20,10 +20,10 @@ public class MediaFileTracker : SyncXmlTracker<MediaFile>
     public MediaFileTracker(SyncSerializerCollection serializers) : base(serializers) { }
 
     /// <summary>
-    /// The path must match where the serializer puts FileHash under Info.
+    /// The path must match where the serializer puts FileHash, directly under the root.
     /// </summary>
     public override List<TrackingItem> TrackingItems => new()
     {
-        TrackingItem.Single("FileHash", "/Info/FileHash"),
+        TrackingItem.Single("FileHash", "/FileHash"),
     };
 }

@@ -326,11 +326,6 @@ namespace uSync.Expansions.Core.Physical
 
             var content = GetSafeNamesForFolder(nameFile);
 
-            if (syncFileService.FileExists(nameFile))
-            {
-                content = JsonConvert.DeserializeObject<Dictionary<string, string>>(syncFileService.LoadContent(nameFile));
-            }
-
             var safeFile = Path.GetFileName(safeName).ToLower();
 
             // A repeated export of the same source adds a new key each time because the safe name

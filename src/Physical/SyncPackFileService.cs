@@ -339,7 +339,7 @@ public class SyncPackFileService
 
         foreach (var file in folder.Elements("file"))
         {
-            var relativeFile = file.Attribute("path").ValueOrDefault(string.Empty).TrimStart('\\');
+            var relativeFile = file.Attribute("path").ValueOrDefault(string.Empty).TrimStart('\\', '/');
             if (string.IsNullOrWhiteSpace(relativeFile))
                 continue;
 
@@ -456,7 +456,7 @@ public class SyncPackFileService
         var absFolder = _syncFileService.GetAbsPath(folder);
 
         var files = _syncFileService.GetFiles(absFolder, "*.*")
-            .Select(x => x[_siteRoot.Length..])
+            .Select(x => x[_siteRoot.Length..].TrimStart('\\', '/'))
             .ToList();
 
         foreach (var subFolder in _syncFileService.GetDirectories(absFolder))
@@ -662,7 +662,7 @@ public class SyncPackFileService
     /// </summary>
     public void CopyFile(string source, string folder)
     {
-        var target = Path.Combine(folder, source.TrimStart('\\'));
+        var target = Path.Combine(folder, source.TrimStart('\\', '/'));
         var path = _syncFileService.GetAbsPath(uSyncPath.MakeAppPath(source));
         if (_syncFileService.FileExists(path))
         {

@@ -162,14 +162,15 @@ public partial class InMemoryMediaService : InMemoryServiceBase
 
     /// <summary>
     ///  Maps a media path to disk like Umbraco's media file system: the folder is
-    ///  IHostingEnvironment.MapPathWebRoot(GlobalSettings.UmbracoMediaPhysicalRootPath) (by default
-    ///  "~/media", i.e. &lt;web root&gt;/media), and a path may be given relative to it ("1234/a.jpg")
+    ///  IHostingEnvironment.MapPathWebRoot(GlobalSettings.UmbracoMediaPhysicalRootPath), or of
+    ///  UmbracoMediaPath when that is not set (by default "~/media", i.e. &lt;web root&gt;/media), and a path may be given relative to it ("1234/a.jpg")
     ///  or as its URL ("/media/1234/a.jpg"). Paths that leave the folder are refused.
     /// </summary>
     private string GetFullPath(string filepath)
     {
         var settings = _globalSettings.CurrentValue;
-        var root = Path.GetFullPath(_hostingEnvironment.MapPathWebRoot(settings.UmbracoMediaPhysicalRootPath));
+        var physicalRoot = string.IsNullOrWhiteSpace(settings.UmbracoMediaPhysicalRootPath) ? settings.UmbracoMediaPath : settings.UmbracoMediaPhysicalRootPath;
+        var root = Path.GetFullPath(_hostingEnvironment.MapPathWebRoot(physicalRoot));
         var url = settings.UmbracoMediaPath.TrimStart('~').TrimEnd('/');
 
         var path = filepath.Replace('\\', '/');
