@@ -50,7 +50,7 @@ public static class uSyncExpansions
         };
 
         public static string[] KnownExclusions = new[] {
-            "bin\\\\uSync", "App_Plugins\\\\uSync"
+            "bin[\\\\/]uSync", "App_Plugins[\\\\/]uSync"
         };
 
         public static string[] KnownReplacements = Array.Empty<string>();

@@ -116,10 +116,12 @@ public class MediaPackTests(TwoSites sites) : IClassFixture<TwoSites>
         var one = AddMedia(A, "One", "/media/ef56/one.png");
         var two = AddMedia(A, "Two", "/media/ef57/two.png");
 
-        // ExportMedia takes the media among the pack's dependencies.
+        // ExportMedia takes the media among the pack's dependencies; an empty names file is started afresh.
         var export = Request(A);
         A.Get<SyncPackFileService>().SaveDependencies(export.Folder!,
             [new uSyncDependency { Name = "One", Udi = new GuidUdi("media", one) }, new uSyncDependency { Name = "Page", Udi = new GuidUdi("document", two) }]);
+        Directory.CreateDirectory(Path.Combine(export.Folder!, "media", "ef56"));
+        File.WriteAllText(Path.Combine(export.Folder!, "media", "ef56", "_names.json"), "");
         A.Get<SyncPackService>().ExportMedia(export);
         Assert.Single(Directory.GetFiles(export.Folder!, "*.png", SearchOption.AllDirectories));
         A.Get<SyncPackService>().RemoveProcessingFiles(export);
@@ -203,6 +205,20 @@ public class MediaPackTests(TwoSites sites) : IClassFixture<TwoSites>
         var report = A.Get<SyncPackService>().ReportWebsiteFileChanges(request);
 
         Assert.Equal(["Views/rules/edited.cshtml"], report.Actions.Select(x => x.Name));
+    }
+
+    [Fact]
+    public void ImportLeavesOutTheSystemExclusions()
+    {
+        var request = Request(B);
+        Write(B, Path.Combine(request.Folder!, "App_Plugins/uSync/own.js"), "theirs");
+        Write(B, Path.Combine(request.Folder!, "App_Plugins/Other/lib.js"), "theirs");
+        B.Get<SyncPackFileService>().SaveRequiredFiles(request.Folder!, "system.config", ["App_Plugins/uSync/own.js", "App_Plugins/Other/lib.js"]);
+
+        B.Get<SyncPackService>().ImportSystemFiles(request);
+
+        Assert.Equal("(missing)", Read(B, "App_Plugins/uSync/own.js"));
+        Assert.Equal("theirs", Read(B, "App_Plugins/Other/lib.js"));
     }
 
     [Fact]
