@@ -1,8 +1,11 @@
 // Stand-in for the sync library's uSync.BackOffice.SyncHandlers namespace (not available here): the
 // handler interface, attribute and base class, the handler options and the factory that picks the
-// handlers of a set by group, action and settings. Exporting items and looking up dependencies are
-// left to later work.
+// handlers of a set by group, action and settings. The base writes each item to one XML file,
+// lists a folder's files in import order, reports and imports them back through the serializer,
+// runs the second pass and removes the children a clean marker leaves out.
 using System.Reflection;
+
+using System.Xml.Linq;
 
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -17,6 +20,7 @@ using Umbraco.Extensions;
 
 using uSync.BackOffice.Configuration;
 using uSync.BackOffice.Services;
+using uSync.BackOffice.Syncronization;
 using uSync.Core;
 using uSync.Core.Dependency;
 using uSync.Core.Serialization;
@@ -112,6 +116,40 @@ public interface ISyncHandler
     IEnumerable<uSyncDependency> GetDependencies(Guid key, DependencyFlags flags);
 
     /// <summary>
+    ///  The XML element name of the handler's items (its serializer's item type).
+    /// </summary>
+    string ItemType { get; }
+
+    /// <summary>
+    ///  Writes every item the handler covers into <paramref name="folder"/>.
+    /// </summary>
+    IEnumerable<uSyncAction> ExportAll(string folder, HandlerSettings settings, SyncUpdateCallback? callback);
+
+    /// <summary>
+    ///  The sync files below the folder (clean markers included), parents before children.
+    /// </summary>
+    IList<OrderedNodeInfo> LoadOrderedNodes(string folder);
+
+    /// <summary>
+    ///  What importing the file would do; a clean marker also reports the items it would delete.
+    /// </summary>
+    IEnumerable<uSyncAction> ReportFile(string file, HandlerSettings settings);
+
+    IEnumerable<uSyncAction> ImportFile(string file, HandlerSettings settings);
+
+    /// <summary>
+    ///  Imports the action's file again, now that the items it points at are there.
+    /// </summary>
+    uSyncAction ImportSecondPass(uSyncAction action, HandlerSettings settings);
+
+    IEnumerable<uSyncAction> ProcessPostImport(IEnumerable<uSyncAction> actions, HandlerSettings settings);
+
+    /// <summary>
+    ///  Deletes the children of the marker's item that are not among the files beside the marker.
+    /// </summary>
+    IEnumerable<uSyncAction> ProcessClean(uSyncAction action, HandlerSettings settings);
+
+    /// <summary>
     ///  Dependencies of an item by id (-1 is the whole tree).
     /// </summary>
     IEnumerable<uSyncDependency> GetDependencies(int id, DependencyFlags flags);
@@ -175,8 +213,189 @@ public abstract partial class SyncHandlerBase<TObject, TService> : ISyncHandler
 
     public virtual string Group => uSyncBackOfficeConstants.Groups.Settings;
 
+    public string ItemType => serializer?.ItemType ?? typeof(TObject).Name;
+
+    /// <summary>
+    ///  Writes the item the udi names (found by key) into <paramref name="folder"/>.
+    /// </summary>
     public IEnumerable<uSyncAction> Export(Udi udi, string folder, HandlerSettings settings)
-        => throw new NotSupportedException("Exporting items is not done by this stand-in yet.");
+    {
+        var item = udi is GuidUdi guidUdi && serializer is not null ? serializer.FindItem(guidUdi.Guid) : default;
+        return item is not null ? Export(item, folder, settings) : [Fail(udi.ToString(), "Item not found")];
+    }
+
+    public IEnumerable<uSyncAction> ExportAll(string folder, HandlerSettings settings, SyncUpdateCallback? callback)
+    {
+        var items = GetAllItems().ToList();
+        var actions = new List<uSyncAction>();
+        for (var i = 0; i < items.Count; i++)
+        {
+            callback?.Invoke(GetItemName(items[i]), i, items.Count);
+            actions.AddRange(Export(items[i], folder, settings));
+        }
+        return actions;
+    }
+
+    /// <summary>
+    ///  Serializes the item to &lt;folder&gt;/&lt;name&gt;.config (a name already taken by another
+    ///  item gets its short key appended), with a clean marker beside it when asked.
+    /// </summary>
+    protected virtual IEnumerable<uSyncAction> Export(TObject item, string folder, HandlerSettings settings)
+    {
+        if (serializer is null) return [Fail(GetItemName(item), "No serializer")];
+
+        var attempt = serializer.Serialize(item, new SyncSerializerOptions(settings.Settings));
+        if (!attempt.Success || attempt.Item is null) return [Fail(GetItemName(item), "Serialization failed")];
+
+        var name = GetItemPath(item, settings.GuidNames, settings.UseFlatStructure);
+        var file = syncFileService.GetAbsPath(Path.Combine(folder, name + ".config"));
+        if (File.Exists(file) && XElement.Load(file).GetKey() != attempt.Item.GetKey())
+            file = syncFileService.GetAbsPath(Path.Combine(folder, $"{name}_{item.Key.ToShortKeyString(8)}.config"));
+
+        syncFileService.SaveXElement(attempt.Item, file);
+        if (settings.CreateClean)
+        {
+            var marker = attempt.Item.GetKey().MakeEmpty(SyncActionType.Clean, attempt.Item.GetAlias());
+            marker.Add(new XAttribute("itemType", attempt.Item.Name.LocalName));
+            syncFileService.SaveXElement(marker, Path.Combine(Path.GetDirectoryName(file)!, Path.GetFileNameWithoutExtension(file) + "_clean.config"));
+        }
+
+        return [MakeAction(true, ChangeType.Export, attempt.Item, file)];
+    }
+
+    public IList<OrderedNodeInfo> LoadOrderedNodes(string folder)
+    {
+        var path = syncFileService.GetAbsPath(folder);
+        if (!Directory.Exists(path)) return [];
+
+        return Directory.GetFiles(path, "*.config", SearchOption.AllDirectories)
+            .Select(file => (file, node: XElement.Load(file)))
+            .Select(x => new OrderedNodeInfo
+            {
+                FileName = x.file,
+                Key = x.node.GetKey(),
+                Alias = x.node.GetAlias(),
+                // clean markers go last, after every item they might keep.
+                Level = IsClean(x.node) ? int.MaxValue : x.node.Attribute("Level").ValueOrDefault(0),
+                HandlerAlias = Alias,
+            })
+            .OrderBy(x => x.Level)
+            .ThenBy(x => x.FileName, StringComparer.Ordinal)
+            .ToList();
+    }
+
+    public IEnumerable<uSyncAction> ReportFile(string file, HandlerSettings settings)
+    {
+        var node = syncFileService.LoadXElement(file);
+        if (serializer is null) return [Fail(node.GetAlias(), "No serializer")];
+
+        if (IsClean(node))
+        {
+            var deletes = GetOrphans(node, file)
+                .Select(x => uSyncActionHelper<TObject>.ReportAction(ChangeType.Delete, serializer.ItemAlias(x), string.Empty, string.Empty, x.Key, Alias, "Not in the pack"));
+            return [MakeAction(true, ChangeType.Clean, node, file), .. deletes];
+        }
+
+        return [MakeAction(true, serializer.IsCurrent(node, Options(settings)), node, file)];
+    }
+
+    public IEnumerable<uSyncAction> ImportFile(string file, HandlerSettings settings)
+    {
+        var node = syncFileService.LoadXElement(file);
+        if (serializer is null) return [Fail(node.GetAlias(), "No serializer")];
+        if (IsClean(node)) return [MakeAction(true, ChangeType.Clean, node, file)];
+
+        return [Import(node, file, settings)];
+    }
+
+    public uSyncAction ImportSecondPass(uSyncAction action, HandlerSettings settings)
+    {
+        if (serializer is null || !File.Exists(action.FileName)) return action;
+
+        var node = syncFileService.LoadXElement(action.FileName);
+        return IsClean(node) ? action : Import(node, action.FileName, settings);
+    }
+
+    /// <summary>
+    ///  The stand-in handlers have nothing left to do after an import.
+    /// </summary>
+    public virtual IEnumerable<uSyncAction> ProcessPostImport(IEnumerable<uSyncAction> actions, HandlerSettings settings)
+        => [];
+
+    public IEnumerable<uSyncAction> ProcessClean(uSyncAction action, HandlerSettings settings)
+    {
+        if (serializer is null || !File.Exists(action.FileName)) return [];
+
+        var actions = new List<uSyncAction>();
+        foreach (var orphan in GetOrphans(syncFileService.LoadXElement(action.FileName), action.FileName))
+        {
+            DeleteViaService(orphan);
+            actions.Add(uSyncActionHelper<TObject>.ReportAction(ChangeType.Delete, serializer.ItemAlias(orphan), string.Empty, string.Empty, orphan.Key, Alias, "Removed (not in the pack)"));
+        }
+        return actions;
+    }
+
+    /// <summary>
+    ///  Every item of the handler's type on this site, parents before children.
+    /// </summary>
+    protected virtual IEnumerable<TObject> GetAllItems() => [];
+
+    /// <summary>
+    ///  The direct children of an item (for clean markers).
+    /// </summary>
+    protected virtual IEnumerable<TObject> GetChildren(TObject item) => [];
+
+    protected virtual void DeleteViaService(TObject item) => serializer?.DeleteItem(item);
+
+    private uSyncAction Import(XElement node, string file, HandlerSettings settings)
+    {
+        var options = Options(settings);
+        var change = serializer!.IsCurrent(node, options);
+        if (change == ChangeType.NoChange) return MakeAction(true, change, node, file);
+
+        var attempt = serializer.Deserialize(node, options);
+        var action = MakeAction(attempt.Success, attempt.Success ? change : ChangeType.NoChange, node, file);
+        if (!attempt.Success) action.Message = attempt.Name;
+        return action;
+    }
+
+    /// <summary>
+    ///  Children of the marker's item whose keys are in none of the item files beside the marker.
+    /// </summary>
+    private IEnumerable<TObject> GetOrphans(XElement marker, string markerFile)
+    {
+        var parent = serializer!.FindItem(marker.GetKey());
+        if (parent is null) return [];
+
+        var keys = Directory.GetFiles(Path.GetDirectoryName(markerFile)!, "*.config")
+            .Where(x => !x.EndsWith("_clean.config", StringComparison.OrdinalIgnoreCase))
+            .Select(x => XElement.Load(x).GetKey())
+            .ToHashSet();
+        return GetChildren(parent).Where(x => !keys.Contains(x.Key)).ToList();
+    }
+
+    private static bool IsClean(XElement node)
+        => node.Name.LocalName == "Empty" && node.Attribute("Change")?.Value == SyncActionType.Clean.ToString();
+
+    private static SyncSerializerOptions Options(HandlerSettings settings) => new(settings.Settings);
+
+    /// <summary>
+    ///  An action named by the node's alias, with the absolute file name.
+    /// </summary>
+    private uSyncAction MakeAction(bool success, ChangeType change, XElement node, string file)
+        => new()
+        {
+            Success = success,
+            Change = change,
+            Name = node.GetAlias(),
+            key = node.GetKey(),
+            FileName = syncFileService.GetAbsPath(file),
+            HandlerAlias = Alias,
+            ItemType = node.Name.LocalName,
+        };
+
+    private uSyncAction Fail(string name, string message)
+        => new() { Success = false, Name = name, HandlerAlias = Alias, ItemType = ItemType, Message = message };
 
     /// <summary>
     ///  The file-name stem for an item: its key with guid names, otherwise its safe name.

@@ -1,6 +1,7 @@
 // Stand-in for the sync library's uSync.Core.Serialization namespace (not available here): the
 // serializer interface, attribute, options, base class and the collection of serializers found in
-// the loaded assemblies. Turning items into XML and back is left to later work.
+// the loaded assemblies. The base turns an item into its XML node and back, finds the item a node
+// stands for, and tells whether a node differs from the item on this site.
 using System.Reflection;
 using System.Xml.Linq;
 
@@ -43,7 +44,33 @@ public interface ISyncSerializerBase
 }
 
 public interface ISyncSerializer<TObject> : ISyncSerializerBase
-{ }
+{
+    SyncAttempt<XElement> Serialize(TObject item, SyncSerializerOptions options);
+
+    /// <summary>
+    ///  Creates or updates the item from the node and saves it.
+    /// </summary>
+    SyncAttempt<TObject> Deserialize(XElement node, SyncSerializerOptions options);
+
+    /// <summary>
+    ///  NoChange when the item on this site serializes to the same node, Import when it is not
+    ///  here, Update otherwise.
+    /// </summary>
+    ChangeType IsCurrent(XElement node, SyncSerializerOptions options);
+
+    /// <summary>
+    ///  The item the node stands for: by key, else by alias.
+    /// </summary>
+    TObject? FindItem(XElement node);
+
+    TObject? FindItem(Guid key);
+
+    string ItemAlias(TObject item);
+
+    void SaveItem(TObject item);
+
+    void DeleteItem(TObject item);
+}
 
 /// <summary>
 ///  Settings handed to a serializer (a copy of the handler's settings).
@@ -123,6 +150,43 @@ public abstract class SyncSerializerBase<TObject> : ISyncSerializer<TObject>
     ///  The XML element name of a serialized item.
     /// </summary>
     public string ItemType { get; }
+
+    public SyncAttempt<XElement> Serialize(TObject item, SyncSerializerOptions options)
+        => SerializeCore(item, options);
+
+    public SyncAttempt<TObject> Deserialize(XElement node, SyncSerializerOptions options)
+    {
+        var attempt = DeserializeCore(node, options);
+        if (attempt.Success && attempt.Item is not null) SaveItem(attempt.Item);
+        return attempt;
+    }
+
+    public ChangeType IsCurrent(XElement node, SyncSerializerOptions options)
+    {
+        var item = FindItem(node);
+        if (item is null) return ChangeType.Import;
+
+        var current = SerializeCore(item, options);
+        return current.Success && current.Item is not null
+            && current.Item.ToString(SaveOptions.DisableFormatting) == node.ToString(SaveOptions.DisableFormatting)
+            ? ChangeType.NoChange
+            : ChangeType.Update;
+    }
+
+    public virtual TObject? FindItem(XElement node)
+    {
+        var alias = node.GetAlias();
+        return FindItem(node.GetKey()) ?? (string.IsNullOrEmpty(alias) ? default : FindItem(alias));
+    }
+
+    /// <summary>
+    ///  The item's root node: &lt;ItemType Key Alias Level&gt;.
+    /// </summary>
+    protected XElement InitializeNode(TObject item, string alias, int level)
+        => new(ItemType,
+            new XAttribute("Key", item.Key),
+            new XAttribute("Alias", alias ?? string.Empty),
+            new XAttribute("Level", level));
 
     protected abstract SyncAttempt<XElement> SerializeCore(TObject item, SyncSerializerOptions options);
 
