@@ -16,8 +16,6 @@ public partial class InMemoryContentService : global::Umbraco.Cms.Core.Services.
 
     void global::Umbraco.Cms.Core.Services.IContentService.DeleteBlueprintsOfTypes(global::System.Collections.Generic.IEnumerable<int> contentTypeIds, int userId) => throw new global::System.NotSupportedException();
 
-    global::Umbraco.Cms.Core.Models.ContentScheduleCollection global::Umbraco.Cms.Core.Services.IContentService.GetContentScheduleByContentId(int contentId) => throw new global::System.NotSupportedException();
-
     void global::Umbraco.Cms.Core.Services.IContentService.PersistContentSchedule(global::Umbraco.Cms.Core.Models.IContent content, global::Umbraco.Cms.Core.Models.ContentScheduleCollection contentSchedule) => throw new global::System.NotSupportedException();
 
     global::System.Collections.Generic.IEnumerable<global::Umbraco.Cms.Core.Models.IContent> global::Umbraco.Cms.Core.Services.IContentService.GetByLevel(int level) => throw new global::System.NotSupportedException();

@@ -18,6 +18,8 @@ public partial class InMemoryContentService : InMemoryServiceBase
     {
     }
 
+    private readonly System.Collections.Concurrent.ConcurrentDictionary<int, ContentScheduleCollection> _schedules = new();
+
     private List<IContent> Documents(Func<IContent, bool>? where = null)
         => Store.All<IContent>(x => !x.Blueprint && (where == null || where(x)));
 
@@ -68,7 +70,18 @@ public partial class InMemoryContentService : InMemoryServiceBase
 
     /// <summary>Saves (without publishing): ContentSavedNotification and a RefreshNode tree change.</summary>
     public OperationResult Save(IContent content, int? userId = null, ContentScheduleCollection? contentSchedule = null)
-        => Save(new[] { content }, userId ?? Constants.Security.SuperUserId);
+    {
+        var result = Save(new[] { content }, userId ?? Constants.Security.SuperUserId);
+        if (contentSchedule != null)
+        {
+            _schedules[content.Id] = contentSchedule;
+        }
+        return result;
+    }
+
+    /// <summary>The schedule last saved with the item (empty when none was).</summary>
+    public ContentScheduleCollection GetContentScheduleByContentId(int contentId)
+        => _schedules.TryGetValue(contentId, out var schedule) ? schedule : new ContentScheduleCollection();
 
     public OperationResult Save(IEnumerable<IContent> contents, int userId = Constants.Security.SuperUserId)
     {

@@ -3,9 +3,12 @@
 // trackers, dependency checkers, configuration serializers, value mappers, tree nodes and add-on
 // pages from the loaded assemblies with Umbraco's TypeLoader.
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 
 using Umbraco.Cms.Core.Composing;
 using Umbraco.Cms.Core.DependencyInjection;
+using Umbraco.Cms.Core.Serialization;
+using Umbraco.Cms.Infrastructure.Serialization;
 
 using uSync.BackOffice.Configuration;
 using uSync.BackOffice.Expansions;
@@ -37,6 +40,9 @@ public class uSyncBackOfficeComposer : IComposer
         // Lazy<T> for services that take their dependencies lazily.
         if (!builder.Services.Any(x => x.ServiceType == typeof(Lazy<>)))
             builder.Services.AddTransient(typeof(Lazy<>), typeof(LazyResolve<>));
+
+        // data types need Umbraco's configuration serializer (an Infrastructure service).
+        builder.Services.TryAddSingleton<IConfigurationEditorJsonSerializer, ConfigurationEditorJsonSerializer>();
 
         builder.Services.AddSingleton<SyncFileService>();
         builder.Services.AddSingleton<uSyncEventService>();

@@ -1,5 +1,6 @@
 // Stand-in for the sync library's uSync.BackOffice.SyncHandlers.Handlers namespace (not available
-// here): the content handler that the add-on's published-content handler derives from.
+// here): the content handler that the add-on's published-content handler derives from (every
+// document not in the recycle bin, parents first; children for clean markers).
 using Microsoft.Extensions.Logging;
 
 using Umbraco.Cms.Core.Cache;
@@ -43,9 +44,16 @@ public class ContentHandler : SyncHandlerBase<IContent, IContentService>, ISyncH
 
     public override string Group => uSyncBackOfficeConstants.Groups.Content;
 
+    protected override IEnumerable<IContent> GetAllItems()
+        => _contentService.GetPagedDescendants(Umbraco.Cms.Core.Constants.System.Root, 0, int.MaxValue, out _)
+            .Where(x => !x.Trashed).OrderBy(x => x.Level).ThenBy(x => x.SortOrder);
+
+    protected override IEnumerable<IContent> GetChildren(IContent item)
+        => _contentService.GetPagedChildren(item.Id, 0, int.MaxValue, out _);
+
     /// <summary>
     ///  Removes an item that is gone from the import.
     /// </summary>
-    protected virtual void DeleteViaService(IContent item)
+    protected override void DeleteViaService(IContent item)
         => _contentService.Delete(item);
 }

@@ -1,6 +1,7 @@
 // Stand-in for the sync library's uSync.Core.Serialization.Serializers namespace (not available
-// here): the content serializer that the add-on's published-content serializer derives from.
-// Writing content to XML and reading it back is left to later work.
+// here): the content serializer that the add-on's published-content serializer derives from. It
+// writes a document's name, parent, type, template, property values (through GetPropertyValue and
+// the value mappers) and schedule, and reads them back through the content service.
 using System.Xml.Linq;
 
 using Microsoft.Extensions.Logging;
@@ -8,6 +9,7 @@ using Microsoft.Extensions.Logging;
 using Umbraco.Cms.Core.Models;
 using Umbraco.Cms.Core.Services;
 using Umbraco.Cms.Core.Strings;
+using Umbraco.Extensions;
 
 using uSync.Core.Mapping;
 using uSync.Core.Models;
@@ -47,10 +49,55 @@ public class ContentSerializer : SyncSerializerBase<IContent>, ISyncSerializer<I
     }
 
     protected override SyncAttempt<XElement> SerializeCore(IContent item, SyncSerializerOptions options)
-        => throw new NotSupportedException("Content serialization is not done by this stand-in yet.");
+    {
+        var node = InitializeNode(item, ItemAlias(item), item.Level);
+        var parentKey = item.ParentId > 0 ? contentService.GetById(item.ParentId)?.Key ?? Guid.Empty : Guid.Empty;
+        var info = ContentXml.Info(item, parentKey);
+        info.Add(new XElement("Template", item.TemplateId is int id ? fileService.GetTemplate(id)?.Alias : string.Empty));
+        node.Add(info);
+        node.Add(ContentXml.Properties(item, GetPropertyValue, syncMappers, options.GetCultures()));
+        if (SerializeSchedule(item, options) is { } schedule) node.Add(schedule);
+        return SyncAttempt<XElement>.Succeed(item.Name ?? string.Empty, node, typeof(IContent), ChangeType.Export);
+    }
 
     protected override SyncAttempt<IContent> DeserializeCore(XElement node, SyncSerializerOptions options)
-        => throw new NotSupportedException("Content deserialization is not done by this stand-in yet.");
+    {
+        var info = node.Element("Info");
+        var parentKey = info?.Element("Parent")?.Attribute("Key").ValueOrDefault(Guid.Empty) ?? Guid.Empty;
+        var parentId = Umbraco.Cms.Core.Constants.System.Root;
+        if (parentKey != Guid.Empty)
+        {
+            var parent = contentService.GetById(parentKey);
+            if (parent is null) return SyncAttempt<IContent>.SucceedIf(false, $"Missing parent {parentKey}", default, typeof(IContent), ChangeType.NoChange);
+            parentId = parent.Id;
+        }
+
+        var name = info?.Element("Name").ValueOrDefault(node.GetAlias()) ?? node.GetAlias();
+        var item = FindItem(node.GetKey());
+        if (item is null)
+        {
+            var type = info?.Element("ContentType").ValueOrDefault(string.Empty) ?? string.Empty;
+            try
+            {
+                item = contentService.Create(name, parentId, type);
+            }
+            catch (ArgumentException)
+            {
+                return SyncAttempt<IContent>.SucceedIf(false, $"Missing content type {type}", default, typeof(IContent), ChangeType.NoChange);
+            }
+            item.Key = node.GetKey();
+        }
+        else if (item.ParentId != parentId)
+        {
+            item.ParentId = parentId;
+        }
+
+        ContentXml.ReadInfo(item, info, name);
+        var template = info?.Element("Template").ValueOrDefault(string.Empty);
+        item.TemplateId = string.IsNullOrEmpty(template) ? null : fileService.GetTemplate(template)?.Id;
+        ContentXml.ReadProperties(item, node.Element("Properties"), syncMappers);
+        return SyncAttempt<IContent>.Succeed(name, item, typeof(IContent), ChangeType.Import);
+    }
 
     /// <summary>
     ///  The value written for a property: the draft (edited) value.
