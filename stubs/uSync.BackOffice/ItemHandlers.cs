@@ -88,6 +88,8 @@ public class TemplateHandler : ServiceHandlerBase<ITemplate, IFileService>
     protected override IEnumerable<ITemplate> GetAllItems() => service.GetTemplates().OrderBy(x => x.Path?.Length ?? 0);
 
     protected override IEnumerable<ITemplate> GetChildren(ITemplate item) => service.GetTemplates(item.Id);
+
+    protected override string GetItemName(ITemplate item) => item.Alias;
 }
 
 [SyncHandler("ContentTypeHandler", "Document Types", "ContentTypes", 20, IsTwoPass = true, EntityType = UdiEntityType.DocumentType, Icon = "icon-item-arrangement")]
@@ -134,6 +136,8 @@ public class MacroHandler : ServiceHandlerBase<IMacro, IMacroService>
         : base(logger, entityService, service, appCaches, shortStringHelper, syncFileService, eventService, configService, itemFactory) { }
 
     protected override IEnumerable<IMacro> GetAllItems() => service.GetAll();
+
+    protected override string GetItemName(IMacro item) => item.Alias;
 }
 
 [SyncHandler("RelationTypeHandler", "Relations", "RelationTypes", 40, EntityType = UdiEntityType.RelationType, Icon = "icon-traffic")]
@@ -144,6 +148,8 @@ public class RelationTypeHandler : ServiceHandlerBase<IRelationType, IRelationSe
         : base(logger, entityService, service, appCaches, shortStringHelper, syncFileService, eventService, configService, itemFactory) { }
 
     protected override IEnumerable<IRelationType> GetAllItems() => service.GetAllRelationTypes();
+
+    protected override string GetItemName(IRelationType item) => item.Alias;
 }
 
 [SyncHandler("MediaHandler", "Media", "Media", 1100, IsTwoPass = true, EntityType = UdiEntityType.Media, Icon = "icon-picture")]

@@ -149,16 +149,14 @@ public class DataTypeSerializer : SyncSerializerBase<IDataType>, ISyncSerializer
     private readonly IDataTypeService _service;
     private readonly IConfigurationEditorJsonSerializer _jsonSerializer;
     private readonly IDataValueEditorFactory _valueEditorFactory;
-    private readonly Lazy<PropertyEditorCollection> _editors;
 
     public DataTypeSerializer(IEntityService entityService, ILogger<DataTypeSerializer> logger, IDataTypeService service,
-        IConfigurationEditorJsonSerializer jsonSerializer, IDataValueEditorFactory valueEditorFactory, Lazy<PropertyEditorCollection> editors)
+        IConfigurationEditorJsonSerializer jsonSerializer, IDataValueEditorFactory valueEditorFactory)
         : base(entityService, logger)
     {
         _service = service;
         _jsonSerializer = jsonSerializer;
         _valueEditorFactory = valueEditorFactory;
-        _editors = editors;
     }
 
     protected override SyncAttempt<XElement> SerializeCore(IDataType item, SyncSerializerOptions options)
@@ -181,9 +179,8 @@ public class DataTypeSerializer : SyncSerializerBase<IDataType>, ISyncSerializer
         var item = FindItem(node);
         if (item is null || item.EditorAlias != editorAlias)
         {
-            var editor = _editors.Value.TryGet(editorAlias, out var found) && found is not null
-                ? found
-                : new DataEditor(_valueEditorFactory, EditorType.PropertyValue) { Alias = editorAlias };
+            // Umbraco's property editors live in Infrastructure (not here): a plain editor keeps the alias.
+            var editor = new DataEditor(_valueEditorFactory, EditorType.PropertyValue) { Alias = editorAlias };
             if (item is null) item = new DataType(editor, _jsonSerializer, parentId) { Key = node.GetKey() };
             else item.Editor = editor;
         }
@@ -300,7 +297,7 @@ public abstract class ContentTypeBaseSerializer<TObject> : SyncSerializerBase<TO
                 new XAttribute("Key", x.Key),
                 new XElement("Name", x.Name),
                 new XElement("Alias", x.Alias),
-                new XElement("Definition", x.DataTypeKey),
+                new XElement("Definition", _dataTypeService.GetDataType(x.DataTypeId)?.Key ?? x.DataTypeKey),
                 new XElement("Type", x.PropertyEditorAlias),
                 new XElement("Mandatory", x.Mandatory),
                 new XElement("Variations", x.Variations),
