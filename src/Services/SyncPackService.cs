@@ -796,12 +796,6 @@ public sealed class SyncPackService
                 // paging can be checked against it.
                 result = _uSyncService.ReportPartial(nodes, options, out processCount);
 
-                // Actions, inline media files and media keys are saved on every page, so later
-                // pack steps know what to bring across.
-                SaveActions(request.Folder, result);
-                SaveMediaFiles(request.Folder, result);
-                SaveMediaKeys(request.Folder, result);
-
                 // After the last page of a folder, the response moves on to the next folder and
                 // tells the caller to reset paging to page 0.
                 if (request.IsPagingComplete(processCount))
@@ -820,10 +814,16 @@ public sealed class SyncPackService
                 var options = SyncHandlerService.MakeHandlerOptions(request.HandlerSet);
 
                 // With paging off, the whole report runs in one call and is always complete.
-                result = _uSyncService.Report(nextFolder, options, request.Callbacks);
+                result = _uSyncService.Report(uSyncPath.SyncPackuSyncFolder(request.Folder), options, request.Callbacks);
                 processCount = result.Count();
                 allProcessed = true;
             }
+
+            // Actions, inline media files and media keys are saved on every page, so later
+            // pack steps know what to bring across.
+            SaveActions(request.Folder, result);
+            SaveMediaFiles(request.Folder, result);
+            SaveMediaKeys(request.Folder, result);
 
             var response = SyncPackResponseHelper.Succeed(result, nextFolder, processCount, allProcessed);
             response.ResetPaging = resetPaging;
@@ -1046,7 +1046,7 @@ public sealed class SyncPackService
             // After the first pass of a folder, the response moves to the "__" prefixed name, and
             // paging restarts for the second pass.
             response.ResetPaging = resetPaging; // reset paging effectively means do the second pass folders
-            response.Message = $"Imported {request.HandlerFolder} ({request.PageNumber+1}/{Math.Ceiling(total/(decimal)request.PageSize)})";
+            response.Message = $"Imported {request.HandlerFolder} ({request.PageNumber+1}/{(request.PageSize > 0 ? Math.Ceiling(total/(decimal)request.PageSize) : 1)})";
 
             return response;
         }

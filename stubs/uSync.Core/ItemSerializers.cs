@@ -33,6 +33,8 @@ internal static class SyncXml
     public static SyncAttempt<T> Fail<T>(string message)
         => SyncAttempt<T>.SucceedIf(false, message, default, typeof(T), ChangeType.NoChange);
 
+    public static bool IsTrue(string? value) => bool.TryParse(value, out var result) && result;
+
     public static XElement Parent(Guid key) => new("Parent", new XAttribute("Key", key));
 
     public static Guid ParentKey(XElement node)
@@ -72,8 +74,8 @@ public class LanguageSerializer : SyncSerializerBase<ILanguage>, ISyncSerializer
         var name = SyncXml.Info(node, "Name", node.GetAlias());
         var item = FindItem(node) ?? new Language(node.GetAlias(), name) { Key = node.GetKey() };
         item.CultureName = name;
-        item.IsDefault = SyncXml.Info(node, "IsDefault", "false") == bool.TrueString;
-        item.IsMandatory = SyncXml.Info(node, "IsMandatory", "false") == bool.TrueString;
+        item.IsDefault = SyncXml.IsTrue(SyncXml.Info(node, "IsDefault", "false"));
+        item.IsMandatory = SyncXml.IsTrue(SyncXml.Info(node, "IsMandatory", "false"));
         var fallback = SyncXml.Info(node, "Fallback");
         item.FallbackLanguageId = string.IsNullOrEmpty(fallback) ? null : _service.GetLanguageIdByIsoCode(fallback);
         item.FallbackIsoCode = string.IsNullOrEmpty(fallback) ? null : fallback;
@@ -324,8 +326,8 @@ public abstract class ContentTypeBaseSerializer<TObject> : SyncSerializerBase<TO
         item.Name = SyncXml.Info(node, "Name", node.GetAlias());
         item.Icon = SyncXml.Info(node, "Icon");
         item.Description = SyncXml.Info(node, "Description");
-        item.AllowedAsRoot = SyncXml.Info(node, "AllowAtRoot") == bool.TrueString;
-        item.IsElement = SyncXml.Info(node, "IsElement") == bool.TrueString;
+        item.AllowedAsRoot = SyncXml.IsTrue(SyncXml.Info(node, "AllowAtRoot"));
+        item.IsElement = SyncXml.IsTrue(SyncXml.Info(node, "IsElement"));
         item.Variations = Enum.TryParse<ContentVariation>(SyncXml.Info(node, "Variations"), out var variations) ? variations : ContentVariation.Nothing;
         item.ParentId = parentId;
 
@@ -358,7 +360,7 @@ public abstract class ContentTypeBaseSerializer<TObject> : SyncSerializerBase<TO
             propertyType.DataTypeId = dataType.Id;
             propertyType.DataTypeKey = dataType.Key;
             propertyType.Name = property.Element("Name")?.Value ?? alias;
-            propertyType.Mandatory = property.Element("Mandatory")?.Value == bool.TrueString;
+            propertyType.Mandatory = SyncXml.IsTrue(property.Element("Mandatory")?.Value);
             propertyType.Variations = Enum.TryParse<ContentVariation>(property.Element("Variations")?.Value, out var propertyVariations) ? propertyVariations : ContentVariation.Nothing;
         }
 
@@ -460,10 +462,10 @@ public class MacroSerializer : SyncSerializerBase<IMacro>, ISyncSerializer<IMacr
         item.Alias = node.GetAlias();
         item.Name = SyncXml.Info(node, "Name", node.GetAlias());
         item.MacroSource = SyncXml.Info(node, "MacroSource");
-        item.UseInEditor = SyncXml.Info(node, "UseInEditor") == bool.TrueString;
-        item.DontRender = SyncXml.Info(node, "DontRender") == bool.TrueString;
-        item.CacheByPage = SyncXml.Info(node, "CacheByPage") == bool.TrueString;
-        item.CacheByMember = SyncXml.Info(node, "CacheByMember") == bool.TrueString;
+        item.UseInEditor = SyncXml.IsTrue(SyncXml.Info(node, "UseInEditor"));
+        item.DontRender = SyncXml.IsTrue(SyncXml.Info(node, "DontRender"));
+        item.CacheByPage = SyncXml.IsTrue(SyncXml.Info(node, "CacheByPage"));
+        item.CacheByMember = SyncXml.IsTrue(SyncXml.Info(node, "CacheByMember"));
         item.CacheDuration = int.TryParse(SyncXml.Info(node, "CacheDuration"), out var duration) ? duration : 0;
         return SyncXml.Done(item.Alias, item);
     }
@@ -501,10 +503,10 @@ public class RelationTypeSerializer : SyncSerializerBase<IRelationType>, ISyncSe
         Guid? parentType = Guid.TryParse(SyncXml.Info(node, "ParentType"), out var p) ? p : null;
         Guid? childType = Guid.TryParse(SyncXml.Info(node, "ChildType"), out var c) ? c : null;
         var name = SyncXml.Info(node, "Name", node.GetAlias());
-        var isDependency = SyncXml.Info(node, "IsDependency") == bool.TrueString;
+        var isDependency = SyncXml.IsTrue(SyncXml.Info(node, "IsDependency"));
         var item = FindItem(node) ?? new RelationType(name, node.GetAlias(), false, parentType, childType, isDependency) { Key = node.GetKey() };
         item.Name = name;
-        item.IsBidirectional = SyncXml.Info(node, "IsBidirectional") == bool.TrueString;
+        item.IsBidirectional = SyncXml.IsTrue(SyncXml.Info(node, "IsBidirectional"));
         item.ParentObjectType = parentType;
         item.ChildObjectType = childType;
         if (item is IRelationTypeWithIsDependency withDependency) withDependency.IsDependency = isDependency;

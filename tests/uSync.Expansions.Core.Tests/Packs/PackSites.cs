@@ -77,15 +77,29 @@ internal static class PackSites
     /// <summary>
     ///  report, clean, import (with second passes) and finalize, as the receiving site runs them.
     /// </summary>
-    public static List<uSync.BackOffice.uSyncAction> ReportAndImport(SyncPackService packs, string folder)
+    public static List<uSync.BackOffice.uSyncAction> ReportAndImport(SyncPackService packs, string folder, int pageSize = 2)
     {
-        Assert.True(packs.ValidatePack(Request(folder)).Success);
-        RunPaged(Request(folder), packs.ReportChanges);
-        var reported = packs.GetReportActions(Request(folder)).Actions.ToList();
+        Assert.True(packs.ValidatePack(Request(folder, pageSize)).Success);
+        RunPaged(Request(folder, pageSize), packs.ReportChanges);
+        var reported = packs.GetReportActions(Request(folder, pageSize)).Actions.ToList();
         packs.CleanReportedFolder(folder);
-        RunPaged(Request(folder), packs.ImportItems);
-        Assert.True(packs.ImportFinalize(Request(folder)).Success);
+        RunPaged(Request(folder, pageSize), packs.ImportItems);
+        Assert.True(packs.ImportFinalize(Request(folder, pageSize)).Success);
         return reported;
+    }
+
+    /// <summary>
+    ///  exports every handler of the source into a pack, copies it beside the target and imports
+    ///  it there; returns the pack folder as the source wrote it.
+    /// </summary>
+    public static string Transfer(TestSite source, TestSite target, int pageSize = 2)
+    {
+        var exportFolder = Path.Combine(source.Root, "pack");
+        RunPaged(Request(exportFolder, pageSize), source.Get<SyncPackService>().Export);
+        var folder = Path.Combine(target.Root, "pack");
+        CopyFolder(exportFolder, folder);
+        ReportAndImport(target.Get<SyncPackService>(), folder, pageSize);
+        return exportFolder;
     }
 
     public static void CopyFolder(string source, string target)
