@@ -70,6 +70,12 @@ public class PackServiceTests
         Assert.True(packs.Export(last).AllPagesProcessed);
         last.PageNumber = first.Total;
         Assert.True(packs.Export(last).AllPagesProcessed);
+
+        // the add-on's own handler joins by discovery, and is off in the default set.
+        var published = site.Get<uSync.BackOffice.SyncHandlers.SyncHandlerFactory>()
+            .GetValidHandlers(new("Default") { IncludeDisabled = true })
+            .Single(x => x.Handler is uSync.Expansions.PublishedContent.PublishedContentHandler);
+        Assert.False(published.Settings.Enabled);
     }
 
     /// <summary>
