@@ -77,6 +77,9 @@ public static class uSyncExpansionsBuilderExtensions
         builder.AddNotificationHandler<MediaTypeDeletedNotification, uSyncCacheServiceAppStartingHandler>();
         builder.AddNotificationHandler<MemberTypeSavedNotification, uSyncCacheServiceAppStartingHandler>();
         builder.AddNotificationHandler<MemberTypeDeletedNotification, uSyncCacheServiceAppStartingHandler>();
+        builder.AddNotificationHandler<DataTypeSavedNotification, uSyncCacheServiceAppStartingHandler>();
+        builder.AddNotificationHandler<DataTypeDeletedNotification, uSyncCacheServiceAppStartingHandler>();
+        builder.AddNotificationAsyncHandler<UmbracoApplicationStoppingNotification, uSyncCacheServiceAppStartingHandler>();
 
         builder.AddNotificationHandler<ContentTreeChangeNotification, uSyncCacheServiceAppStartingHandler>();
         builder.AddNotificationHandler<MediaTreeChangeNotification, uSyncCacheServiceAppStartingHandler>();

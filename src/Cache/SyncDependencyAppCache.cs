@@ -211,11 +211,11 @@ public class SyncDependencyAppCache : IPersitingAppCache
 
     /// <summary>
     /// Rejects set names that resolve outside the cache folder, for example "../x", so a set name
-    /// cannot write elsewhere.
+    /// cannot write elsewhere. The file is named after the lower-cased set, as the memory key is.
     /// </summary>
     private string GetCacheFile(SyncCacheOptions options)
     {
-        var file = Path.Combine(cacheFolder, options.SetName + ".json");
+        var file = Path.Combine(cacheFolder, options.SetName.ToLowerInvariant() + ".json");
 
         // An empty folder means the working directory. The trailing separator stops "cache2" from
         // passing as inside "cache".
@@ -242,6 +242,8 @@ public class SyncDependencyAppCache : IPersitingAppCache
 
     public void ClearOfType(Type type)
     {
+        if (Enabled)
+            items.RemoveAll(kvp => kvp.Value != null && kvp.Value.GetType() == type);
     }
     
 }

@@ -133,11 +133,12 @@ public class SyncXmlCache
     }
 
     /// <summary>
-    /// Throws for set names that escape the XML cache root, such as ones containing "..".
+    /// Throws for set names that escape the XML cache root, such as ones containing "..". The
+    /// folder is named after the lower-cased set, as the memory key is.
     /// </summary>
     private string GetCacheFolder(string setname)
     {
-        var folder = Path.GetFullPath(Path.Combine(_xmlCacheFolder, setname));
+        var folder = Path.GetFullPath(Path.Combine(_xmlCacheFolder, setname.ToLowerInvariant()));
 
         var root = _xmlCacheFolder;
         if (!Path.EndsInDirectorySeparator(root))

@@ -81,6 +81,13 @@ public abstract class InMemoryContentTypeServiceBase<TItem> : InMemoryServiceBas
             {
                 item.CreatorId = userId;
             }
+
+            // like Umbraco's repository, each property type knows its data type's key as well as its id.
+            foreach (var propertyType in item.PropertyTypes.Where(x => x.DataTypeKey == Guid.Empty))
+            {
+                propertyType.DataTypeKey = Store.Get<IDataType>(propertyType.DataTypeId)?.Key ?? Guid.Empty;
+            }
+
             Store.Save(item);
             changes.Add(new ContentTypeChange<TItem>(item, isNew ? ContentTypeChangeTypes.Create : ContentTypeChangeTypes.RefreshMain));
         }

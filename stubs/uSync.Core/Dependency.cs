@@ -47,9 +47,9 @@ public enum DependencyFlags
 /// </summary>
 public static class DependencyOrders
 {
-    public const int Languages = 10;
-    public const int DictionaryItems = 20;
-    public const int DataTypes = 30;
+    public const int DataTypes = 10;
+    public const int Languages = 20;
+    public const int DictionaryItems = 30;
     public const int Templates = 40;
     public const int ContentTypes = 50;
     public const int MediaTypes = 60;

@@ -66,7 +66,7 @@ public class SyncLanguageItemManager : SyncItemManagerIndexBase<int>, ISyncItemM
         return new SyncLocalItem(item.Id)
         {
             Name = item.IsoCode,
-            Udi = Udi.Create(this.EntityType, item.Key),
+            Udi = Udi.Create(this.EntityType, item.IsoCode),
             EntityType = this.EntityType,
         };
     }

@@ -1,0 +1,25 @@
+// Stand-in for the sync library's relations handler (not available here): the smallest
+// handler for its entity type, so that its dependencies can be looked up through the handler base.
+using Microsoft.Extensions.Logging;
+
+using Umbraco.Cms.Core;
+using Umbraco.Cms.Core.Cache;
+using Umbraco.Cms.Core.Models;
+using Umbraco.Cms.Core.Services;
+using Umbraco.Cms.Core.Strings;
+
+using uSync.BackOffice.Configuration;
+using uSync.BackOffice.Services;
+using uSync.Core;
+
+namespace uSync.BackOffice.SyncHandlers.Handlers;
+
+[SyncHandler("RelationTypeHandler", "Relations", "RelationTypes", 70, EntityType = Constants.UdiEntityType.RelationType, Icon = "icon-traffic")]
+public class RelationTypeHandler : SyncHandlerBase<IRelationType, IRelationService>, ISyncHandler
+{
+    public RelationTypeHandler(ILogger<RelationTypeHandler> logger, IEntityService entityService, AppCaches appCaches,
+        IShortStringHelper shortStringHelper, SyncFileService syncFileService, uSyncEventService eventService,
+        uSyncConfigService configService, ISyncItemFactory itemFactory)
+        : base(logger, entityService, appCaches, shortStringHelper, syncFileService, eventService, configService, itemFactory)
+    { }
+}
