@@ -31,5 +31,5 @@ public class SyncItemManagerCollection : BuilderCollectionBase<ISyncItemManager>
 
     // get the Local item, from a tree item. 
     public SyncLocalItem? GetEntity(SyncTreeItem treeItem)
-        => GetByTreeAlias(treeItem.TreeAlias).GetEntity(treeItem);
+        => GetByTreeAlias(treeItem.TreeAlias)?.GetEntity(treeItem);
 }
