@@ -103,13 +103,13 @@ namespace uSync.Expansions.Core.Dependency.DataTypes
             // way without binding to either config class.
             var jObject = JsonConvert.DeserializeObject<JObject>(JsonConvert.SerializeObject(configuration));
             
-            // Configs without a Blocks entry have no element types to report, so an empty list is
-            // returned.
+            // Configs without a Blocks entry, or with a null one, have no element types to report, so
+            // an empty list is returned.
             if (jObject.ContainsKey("Blocks"))
             {
                 var dependencies = new List<uSyncDependency>();
 
-                foreach (var blockConfig in jObject.Value<JArray>("Blocks").Cast<JObject>())
+                foreach (var blockConfig in jObject.Value<JArray>("Blocks")?.Cast<JObject>() ?? Enumerable.Empty<JObject>())
                 {
                     // for config we look at both the content Element key, and the settingsElment Key.
 

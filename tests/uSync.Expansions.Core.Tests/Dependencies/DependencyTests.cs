@@ -75,6 +75,7 @@ public class DependencyTests(SmallSiteFixture fixture) : IClassFixture<SmallSite
     [InlineData("Page", DependencyFlags.IncludeDependencies | DependencyFlags.IncludeViews, "Page,Text,Blocks,PageTemplate")]
     [InlineData("Blocks", DependencyFlags.None, "Blocks")]
     [InlineData("Blocks", DependencyFlags.IncludeDependencies, "Element,Blocks")]
+    [InlineData("NoBlocks", DependencyFlags.IncludeDependencies, "NoBlocks")]
     [InlineData("Home", DependencyFlags.None, "Home")]
     [InlineData("Home", DependencyFlags.IncludeChildren, "Home,Child")]
     [InlineData("Home", DependencyFlags.IncludeDependencies, "Home,Page,English,Danish")]

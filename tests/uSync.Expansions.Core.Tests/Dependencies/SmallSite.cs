@@ -11,15 +11,15 @@ namespace uSync.Expansions.Core.Tests.Dependencies;
 /// <summary>
 ///  a small site put in through the Umbraco services: two languages, a dictionary item with a
 ///  child, a master and a page template, a text data type, a block list data type on an element
-///  type, a culture-variant page type with both, a home page with a child and a domain, an
-///  image in a media folder, a member type, a macro and a relation type.
+///  type and one with no blocks, a culture-variant page type, a home page with a child and a
+///  domain, an image in a media folder, a member type, a macro and a relation type.
 /// </summary>
 public sealed class SmallSite
 {
     public required ILanguage English, Danish;
     public required IDictionaryItem Greeting, GreetingChild;
     public required ITemplate Master, PageTemplate;
-    public required IDataType Text, Blocks;
+    public required IDataType Text, Blocks, NoBlocks;
     public required IContentType Element, Page;
     public required IContent Home, Child;
     public required IDomain Domain;
@@ -53,6 +53,9 @@ public sealed class SmallSite
         public override bool IsConfiguration(object obj) => true;
     }
 
+    public static IDataType NewDataType(string editorAlias, string name)
+        => new DataType(new Editor(editorAlias), Json) { Name = name };
+
     public static SmallSite Seed(TestSite site)
     {
         var strings = site.Get<IShortStringHelper>();
@@ -78,19 +81,20 @@ public sealed class SmallSite
         pageTemplate.SetMasterTemplate(master);
         files.SaveTemplate(pageTemplate);
 
-        var text = new DataType(new Editor(Constants.PropertyEditors.Aliases.TextBox), Json) { Name = "Text" };
+        var text = NewDataType(Constants.PropertyEditors.Aliases.TextBox, "Text");
         dataTypes.Save(text);
 
         var element = new ContentType(strings, -1) { Alias = "block", Name = "Block", IsElement = true };
         element.AddPropertyType(new PropertyType(strings, text, "title") { Name = "Title" });
         contentTypes.Save(element);
 
-        var blocks = new DataType(new Editor(Constants.PropertyEditors.Aliases.BlockList), Json)
-        {
-            Name = "Blocks",
-            Configuration = new BlockListConfiguration { Blocks = [new BlockListConfiguration.BlockConfiguration { ContentElementTypeKey = element.Key }] },
-        };
+        var blocks = NewDataType(Constants.PropertyEditors.Aliases.BlockList, "Blocks");
+        blocks.Configuration = new BlockListConfiguration { Blocks = [new BlockListConfiguration.BlockConfiguration { ContentElementTypeKey = element.Key }] };
         dataTypes.Save(blocks);
+
+        var noBlocks = NewDataType(Constants.PropertyEditors.Aliases.BlockList, "No blocks");
+        noBlocks.Configuration = new BlockListConfiguration();
+        dataTypes.Save(noBlocks);
 
         var page = new ContentType(strings, -1) { Alias = "page", Name = "Page", Variations = ContentVariation.Culture };
         page.AddPropertyType(new PropertyType(strings, text, "heading") { Name = "Heading" });
@@ -131,7 +135,7 @@ public sealed class SmallSite
         var seeded = new SmallSite
         {
             English = english, Danish = danish, Greeting = greeting, GreetingChild = greetingChild,
-            Master = master, PageTemplate = pageTemplate, Text = text, Blocks = blocks, Element = element,
+            Master = master, PageTemplate = pageTemplate, Text = text, Blocks = blocks, NoBlocks = noBlocks, Element = element,
             Page = page, Home = home, Child = child, Domain = domain, ImageType = imageType, MemberType = memberType,
             Folder = folder, Image = image, Macro = macro, Relation = relation,
         };
@@ -139,7 +143,7 @@ public sealed class SmallSite
         {
             ["English"] = english.GetUdi(), ["Danish"] = danish.GetUdi(), ["Greeting"] = greeting.GetUdi(),
             ["GreetingChild"] = greetingChild.GetUdi(), ["Master"] = master.GetUdi(), ["PageTemplate"] = pageTemplate.GetUdi(),
-            ["Text"] = text.GetUdi(), ["Blocks"] = blocks.GetUdi(), ["Element"] = element.GetUdi(), ["Page"] = page.GetUdi(),
+            ["Text"] = text.GetUdi(), ["Blocks"] = blocks.GetUdi(), ["NoBlocks"] = noBlocks.GetUdi(), ["Element"] = element.GetUdi(), ["Page"] = page.GetUdi(),
             ["Home"] = home.GetUdi(), ["Child"] = child.GetUdi(), ["Domain"] = Udi.Create("domain", domain.Key),
             ["ImageType"] = imageType.GetUdi(), ["MemberType"] = memberType.GetUdi(), ["Folder"] = folder.GetUdi(),
             ["Image"] = image.GetUdi(), ["Macro"] = macro.GetUdi(), ["Relation"] = relation.GetUdi(),
