@@ -55,6 +55,7 @@ public class SyncXmlCache
         var handler = _syncHandlerService.GetHandlerConfigPair(udis.FirstOrDefault()
             , options.SetName
             , HandlerActions.Export);
+        if (handler is null) return;
 
         // clone the settings, but enable guid names.
         var settings = handler.Settings.Clone();

@@ -115,6 +115,16 @@ public class CacheTests
     }
 
     [Fact]
+    public async Task XmlCacheSkipsTypesWithoutAHandler()
+    {
+        await using var site = await TestSite.StartAsync(settings: new Dictionary<string, string?> { ["uSync:Complete:Caching:Enabled"] = "true" });
+
+        var cached = await Send(site, HttpMethod.Post, "CacheItems?type=member&set=publisher", new[] { Udi.Create("member", Guid.NewGuid()).ToString() });
+
+        Assert.True((bool)cached);
+    }
+
+    [Fact]
     public void ClearOfTypeRemovesTheEntriesOfThatType()
     {
         var cache = new SyncDependencyAppCache(TestSite.NewRoot());
