@@ -118,9 +118,9 @@ public sealed class SmallSite
         imageType.AddPropertyType(new PropertyType(strings, text, "alt") { Name = "Alt" });
         site.Get<IMediaTypeService>().Save(imageType);
         var media = site.Get<IMediaService>();
-        var folder = new Media("Pictures", -1, imageType);
+        var folder = new Umbraco.Cms.Core.Models.Media("Pictures", -1, imageType);
         media.Save(folder);
-        var image = new Media("Cat", folder.Id, imageType);
+        var image = new Umbraco.Cms.Core.Models.Media("Cat", folder.Id, imageType);
         media.Save(image);
 
         var memberType = new MemberType(strings, -1) { Alias = "person", Name = "Person" };
