@@ -115,13 +115,20 @@ public class CacheTests
     }
 
     [Fact]
-    public async Task XmlCacheSkipsTypesWithoutAHandler()
+    public async Task XmlCacheKeepsExportsWhenEnabledAndSkipsTypesWithoutAHandler()
     {
         await using var site = await TestSite.StartAsync(settings: new Dictionary<string, string?> { ["uSync:Complete:Caching:Enabled"] = "true" });
+        var page = (GuidUdi)SmallSite.Seed(site).Udis["Page"];
+        var file = Path.Combine(site.Get<IHostingEnvironment>().LocalTempPath, "uSync", "cache", "xml", "publisher", page.Guid + ".config");
 
-        var cached = await Send(site, HttpMethod.Post, "CacheItems?type=member&set=publisher", new[] { Udi.Create("member", Guid.NewGuid()).ToString() });
+        Assert.True((bool)await Send(site, HttpMethod.Post, "CacheItems?type=document-type&set=Publisher", new[] { page.ToString() }));
+        Assert.True(System.IO.File.Exists(file));
+        Assert.Equal(page.Guid.ToString(), (string?)site.Get<SyncCacheService>().GetExport("publisher", page)!.Attribute("Key"));
 
-        Assert.True((bool)cached);
+        Assert.True((bool)await Send(site, HttpMethod.Post, "CacheItems?type=member&set=publisher", new[] { Udi.Create("member", Guid.NewGuid()).ToString() }));
+
+        Assert.True((bool)await Send(site, HttpMethod.Post, "ClearCaches?set=publisher"));
+        Assert.False(System.IO.File.Exists(file));
     }
 
     [Fact]
