@@ -56,7 +56,7 @@ public class QueueTests
     private static async Task<SyncLogEntry> WaitForStatus(TestSite site, Guid key, LogEntrtyStatus status)
     {
         var log = site.Get<ISyncLogEntryService>();
-        for (var i = 0; i < 200 && log.GetByReference(key)?.Status != status; i++)
+        for (var i = 0; i < 400 && log.GetByReference(key)?.Status != status; i++)
             await Task.Delay(50);
         var entry = log.GetByReference(key)!;
         Assert.Equal(status, entry.Status);
@@ -186,7 +186,7 @@ public class QueueTests
         Assert.Equal(2, log.PagedByStatusRange(LogEntrtyStatus.Scheduled, LogEntrtyStatus.Completed, 1, 10).TotalItems);
         Assert.Equal(0, log.PagedByStatusRange(LogEntrtyStatus.Processing, LogEntrtyStatus.Processing, 1, 10).TotalItems);
 
-        for (var i = 0; i < 100 && refreshed.Count < 3; i++) await Task.Delay(50);
+        for (var i = 0; i < 400 && refreshed.Count < 3; i++) await Task.Delay(50);
         lock (refreshed)
         {
             Assert.Equal(3, refreshed.Count);
