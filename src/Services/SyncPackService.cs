@@ -1429,9 +1429,12 @@ public sealed class SyncPackService
                 && !string.IsNullOrWhiteSpace(x.Name))
             .Select(x => x.Name.Replace('/', Path.DirectorySeparatorChar));
 
+        // New files are merged with those saved on earlier pages, and duplicates are removed.
         if (mediaFiles.Any())
         {
-            _packFileService.SaveInlineMediaFiles(folder, mediaFiles);
+            var files = GetInlineMediaFiles(folder).ToList();
+            files.AddRange(mediaFiles);
+            _packFileService.SaveInlineMediaFiles(folder, files.Distinct());
         }
     }
 

@@ -216,11 +216,17 @@ public abstract partial class SyncHandlerBase<TObject, TService> : ISyncHandler
     public string ItemType => serializer?.ItemType ?? typeof(TObject).Name;
 
     /// <summary>
-    ///  Writes the item the udi names (found by key) into <paramref name="folder"/>.
+    ///  Writes the item the udi names (found by key, or by alias for a string udi) into
+    ///  <paramref name="folder"/>.
     /// </summary>
     public IEnumerable<uSyncAction> Export(Udi udi, string folder, HandlerSettings settings)
     {
-        var item = udi is GuidUdi guidUdi && serializer is not null ? serializer.FindItem(guidUdi.Guid) : default;
+        var item = serializer is null ? default : udi switch
+        {
+            GuidUdi guidUdi => serializer.FindItem(guidUdi.Guid),
+            StringUdi stringUdi => serializer.FindItem(stringUdi.Id),
+            _ => default,
+        };
         return item is not null ? Export(item, folder, settings) : [Fail(udi.ToString(), "Item not found")];
     }
 

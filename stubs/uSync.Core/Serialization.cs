@@ -65,6 +65,8 @@ public interface ISyncSerializer<TObject> : ISyncSerializerBase
 
     TObject? FindItem(Guid key);
 
+    TObject? FindItem(string alias);
+
     TObject? FindItem(int id);
 
     string ItemAlias(TObject item);

@@ -7,9 +7,12 @@ using File = System.IO.File;
 using Umbraco.Cms.Core.Services;
 using Umbraco.Cms.Core.Strings;
 
+using uSync.Core;
 using uSync.Core.Dependency;
 using uSync.Expansions.Core.Physical;
+using uSync.Expansions.Core.Restore;
 using uSync.Expansions.Core.Services;
+using uSync.Expansions.Core.Tests.Packs;
 
 namespace uSync.Expansions.Core.Tests.Media;
 
@@ -149,6 +152,59 @@ public class MediaPackTests(TwoSites sites) : IClassFixture<TwoSites>
         B.Get<SyncPackService>().ImportMedia(import);
 
         Assert.Equal("inline", Read(B, "wwwroot/media/inline/x.png"));
+    }
+
+    [Fact]
+    public void InlineMediaItemsReportedOnTheOtherSiteArePackedToTheSamePaths()
+    {
+        Write(A, "wwwroot/media/in1/new.png", "new");
+        Write(A, "wwwroot/media/in2/changed.png", "changed");
+        Write(A, "wwwroot/media/in3/same.png", "same");
+        Write(B, "wwwroot/media/in2/changed.png", "old");
+        Write(B, "wwwroot/media/in3/same.png", "same");
+
+        // site a: the pack names the files as "media-file" items; the add-on keeps their handler
+        // off in "Default", on in its Restore set.
+        var export = Request(A);
+        export.HandlerSet = uSyncRestorePoints.HandlerSet;
+        A.Get<SyncPackFileService>().SaveDependencies(export.Folder!, new[] { "/media/in1/new.png", "/media/in2/changed.png", "/media/in3/same.png" }
+            .Select(x => new uSyncDependency { Name = x, Udi = new StringUdi("media-file", x) }));
+        Assert.Equal(3, A.Get<SyncPackService>().ExportItems(export).Actions.Count(x => x.Success));
+
+        // site b reports a page at a time; what differs is listed by its path.
+        var import = Request(B);
+        import.HandlerSet = uSyncRestorePoints.HandlerSet;
+        import.PageSize = 1;
+        Unpack(B, import, A.Get<SyncPackService>().PackExport(export));
+        var changes = PackSites.RunPaged(import, B.Get<SyncPackService>().ReportChanges).SelectMany(x => x.Actions)
+            .ToDictionary(x => x.Name, x => x.Change);
+        Assert.Equal([ChangeType.Import, ChangeType.Update, ChangeType.NoChange], new[] { "new", "changed", "same" }.Select(x => changes.Single(c => c.Key.EndsWith(x + ".png")).Value));
+        var inline = B.Get<SyncPackService>().GetInlineMediaFiles(import.Folder!);
+        Assert.Equal(["media/in1/new.png", "media/in2/changed.png"], inline.Order());
+
+        using var zip = A.Get<SyncPackService>().PackInlineMedia(Request(A), inline);
+        Unpack(B, import, zip);
+        import.PageNumber = 0;
+        PackSites.RunPaged(import, B.Get<SyncPackService>().ImportMedia);
+
+        Assert.Equal("new", Read(B, "wwwroot/media/in1/new.png"));
+        Assert.Equal("changed", Read(B, "wwwroot/media/in2/changed.png"));
+    }
+
+    [Theory]
+    [InlineData("Default", true)] // the add-on turns the handler off in "Default"
+    [InlineData("Restore", false)] // no such file under the media folder
+    public void MediaFileItemsAreNotExportedWithTheHandlerOffOrNoFile(string set, bool fileThere)
+    {
+        if (fileThere) Write(A, $"wwwroot/media/{set}/pic.png", "pic");
+        var export = Request(A);
+        export.HandlerSet = set;
+        A.Get<SyncPackFileService>().SaveDependencies(export.Folder!, [new uSyncDependency { Name = "pic", Udi = new StringUdi("media-file", $"/media/{set}/pic.png") }]);
+
+        var actions = A.Get<SyncPackService>().ExportItems(export).Actions;
+
+        Assert.DoesNotContain(actions, x => x.Success);
+        Assert.False(Directory.Exists(Path.Combine(export.Folder!, "uSync", "mediaFile")));
     }
 
     [Theory]
