@@ -4,6 +4,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 using Umbraco.Cms.Core.DependencyInjection;
+using Umbraco.Cms.Infrastructure.HostedServices;
 using Umbraco.Extensions;
 
 using uSync.Expansions.Core.Licencing;
@@ -30,6 +31,16 @@ public sealed class TestSite : IAsyncDisposable
     public HttpClient Client { get; }
 
     public T Get<T>() where T : notnull => App.Services.GetRequiredService<T>();
+
+    /// <summary>
+    ///  waits for the work queued in the background so far (the runner takes items in order).
+    /// </summary>
+    public async Task DrainBackgroundAsync()
+    {
+        var drained = new TaskCompletionSource();
+        Get<IBackgroundTaskQueue>().QueueBackgroundWorkItem(_ => { drained.SetResult(); return Task.CompletedTask; });
+        await drained.Task.WaitAsync(TimeSpan.FromSeconds(30));
+    }
 
     public static string NewRoot()
     {

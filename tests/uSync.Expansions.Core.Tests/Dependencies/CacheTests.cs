@@ -119,6 +119,7 @@ public class CacheTests
     {
         await using var site = await TestSite.StartAsync(settings: new Dictionary<string, string?> { ["uSync:Complete:Caching:Enabled"] = "true" });
         var page = (GuidUdi)SmallSite.Seed(site).Udis["Page"];
+        await site.DrainBackgroundAsync(); // the saves' own cache upkeep runs first
         var file = Path.Combine(site.Get<IHostingEnvironment>().LocalTempPath, "uSync", "cache", "xml", "publisher", page.Guid + ".config");
 
         Assert.True((bool)await Send(site, HttpMethod.Post, "CacheItems?type=document-type&set=Publisher", new[] { page.ToString() }));
