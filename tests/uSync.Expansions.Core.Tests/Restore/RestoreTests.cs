@@ -1,0 +1,188 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+using Newtonsoft.Json.Linq;
+
+using Umbraco.Cms.Core;
+using Umbraco.Cms.Core.Models;
+using Umbraco.Cms.Core.Services;
+using Umbraco.Cms.Core.Strings;
+
+using uSync.BackOffice.Expansions;
+using uSync.Expansions.Core.Queue.Models;
+using uSync.Expansions.Core.Queue.Services;
+using uSync.Expansions.Core.Restore;
+using uSync.Expansions.Core.Restore.Models;
+using uSync.Expansions.Core.Restore.Services;
+using uSync.Expansions.Core.Services;
+using uSync.Expansions.Core.Tests.Packs;
+
+using File = System.IO.File;
+
+namespace uSync.Expansions.Core.Tests.Restore;
+
+/// <summary>
+///  restore points as the back office runs them: queued through the API, carried out step by step
+///  by the queue runner and the processing engine.
+/// </summary>
+public class RestoreTests
+{
+    private const string Api = "/umbraco/backoffice/uSync/uSyncRestorePointApi/";
+
+    private static async Task Until(Func<bool> done, string what)
+    {
+        for (var i = 0; i < 600 && !done(); i++) await Task.Delay(50);
+        Assert.True(done(), "timed out waiting for " + what);
+    }
+
+    private static async Task<Guid> Post(TestSite site, string action, object body)
+    {
+        var response = await site.Client.PostAsJsonAsync(Api + action, body);
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, text);
+        return Newtonsoft.Json.JsonConvert.DeserializeObject<Guid>(text);
+    }
+
+    private static async Task<JArray> GetAll(TestSite site) => JArray.Parse(await site.Client.GetStringAsync(Api + "GetAll"));
+
+    private static string Zip(TestSite site, Guid id) => Path.Combine(site.Root, "uSync", "Restore", id + ".zip");
+
+    private static string Temp(TestSite site, params string[] parts) => Path.Combine([site.Root, "umbraco", "Data", "TEMP", "uSync", .. parts]);
+
+    /// <summary>creates a restore point over HTTP and waits for its row.</summary>
+    private static async Task<Guid> Create(TestSite site, string name, bool includeMedia = false)
+    {
+        var id = await Post(site, "Create", new { name, source = "test", includeMedia });
+        var points = site.Get<ISyncRestorePointService>();
+        await Until(() => points.GetAll().Any(x => x.Key == id), "restore point " + name);
+        return id;
+    }
+
+    private static async Task<JArray> Report(TestSite site, Guid id)
+    {
+        Assert.Equal(id, await Post(site, "Report", new { id }));
+        await Until(() => File.Exists(Temp(site, "storage", id.ToString(), "final.json")), "the report");
+        return JArray.Parse(await site.Client.GetStringAsync(Api + $"GetReport?id={id}"));
+    }
+
+    [Fact]
+    public async Task CreateReportChangeRestoreRemove()
+    {
+        await using var site = await TestSite.StartAsync();
+        var tree = PackSites.Seed(site);
+        var photo = Path.Combine(site.Root, "wwwroot", "media", "ab12", "photo.jpg");
+        Directory.CreateDirectory(Path.GetDirectoryName(photo)!);
+        File.WriteAllText(photo, "photo bytes");
+        AddMedia(site, "/media/ab12/photo.jpg");
+
+        var progress = new List<JsonElement>();
+        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(site.Client.BaseAddress!, "umbraco/backoffice/SyncQueueHub")).Build();
+        hub.On<JsonElement>("p", x => { lock (progress) progress.Add(x); });
+        await hub.StartAsync();
+
+        var id = await Create(site, "before", includeMedia: true);
+        Assert.True(File.Exists(Zip(site, id)));
+        Assert.False(Directory.Exists(Temp(site, "restore", id.ToString())));
+        Assert.False(Directory.Exists(Temp(site, "storage", id.ToString())));
+        var point = (await GetAll(site)).Single();
+        Assert.Equal(("before", "test", "admin@localhost"), ((string?)point["name"], (string?)point["action"], (string?)point["user"]));
+
+        var content = site.Get<IContentService>();
+        var home = content.GetById(tree.Home)!;
+        home.SetValue("title", "Changed");
+        content.Save(home);
+        File.WriteAllText(photo, "other bytes");
+
+        var report = await Report(site, id);
+        Console.WriteLine(string.Join(",", report.Select(x => $"{x["name"]}:{x["itemType"]}:{x["change"]}")));
+        Assert.Equal("Home", (string?)report.Single(x => (int)x["change"]! != 0)["name"]);
+
+        Assert.Equal(id, await Post(site, "Restore", new { id, createPreRestore = true }));
+        var log = site.Get<ISyncLogEntryService>();
+        await Until(() => log.GetByReference(id)?.Status == LogEntrtyStatus.Completed, "the restore");
+        Assert.Equal("Welcome", content.GetById(tree.Home)!.GetValue<string>("title"));
+        Assert.Equal("photo bytes", File.ReadAllText(photo));
+
+        // the pre-restore point of the changed site, listed first.
+        var all = await GetAll(site);
+        Assert.Equal(2, all.Count);
+        Assert.StartsWith("Pre restore", (string?)all[0]["name"]);
+        Assert.Equal(id, (Guid)all[1]["key"]!);
+
+        lock (progress)
+        {
+            Assert.Contains(progress, x => x.GetProperty("requestId").GetGuid() == id && x.GetProperty("event").GetString() == "Completed");
+            Assert.Contains(progress, x => x.GetProperty("messages")[0].GetString() == "Create - Compress");
+        }
+
+        (await site.Client.GetAsync(Api + $"Remove?id={id}")).EnsureSuccessStatusCode();
+        Assert.False(File.Exists(Zip(site, id)));
+        Assert.DoesNotContain(await GetAll(site), x => (Guid)x["key"]! == id);
+    }
+
+    private static void AddMedia(TestSite site, string file)
+    {
+        var strings = site.Get<IShortStringHelper>();
+        var type = new MediaType(strings, -1) { Alias = "testImage", Name = "Test image" };
+        type.AddPropertyType(new PropertyType(strings, Constants.PropertyEditors.Aliases.UploadField, ValueStorageType.Ntext, Constants.Conventions.Media.File));
+        site.Get<IMediaTypeService>().Save(type);
+        var media = new Umbraco.Cms.Core.Models.Media("Photo", -1, type);
+        media.SetValue(Constants.Conventions.Media.File, file);
+        site.Get<IMediaService>().Save(media);
+    }
+
+    [Fact]
+    public async Task ScanAddsZipsWithoutRowsAndDropsRowsWithoutZips()
+    {
+        await using var site = await TestSite.StartAsync();
+        var lost = await Create(site, "lost zip");
+        var kept = await Create(site, "lost row");
+        File.Delete(Zip(site, lost));
+        var points = site.Get<ISyncRestorePointService>();
+        points.Delete(points.GetAll().Single(x => x.Key == kept).Id);
+
+        var scan = JObject.Parse(await site.Client.GetStringAsync(Api + "Scan"));
+
+        Assert.Equal((1, 1), ((int)scan["added"]!, (int)scan["removed"]!));
+        var all = await GetAll(site);
+        Assert.Equal((kept, "lost row"), ((Guid)all.Single()["key"]!, (string?)all.Single()["name"]));
+    }
+
+    [Fact]
+    public async Task ReportOfAMissingPointIsRefused()
+    {
+        await using var site = await TestSite.StartAsync();
+
+        var response = await site.Client.PostAsJsonAsync(Api + "Report", new { id = Guid.NewGuid() });
+
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        Assert.Equal(0, site.Get<ISyncQueueService>().GetAll().Count());
+    }
+
+    /// <summary>
+    ///  a restore needs the folder its report extracted: after Clean, the import fails and the
+    ///  audit entry the restore opened is marked Error.
+    /// </summary>
+    [Fact]
+    public async Task FailingRestoreStepMarksTheAuditEntryError()
+    {
+        await using var site = await TestSite.StartAsync();
+        PackSites.Seed(site);
+        var id = await Create(site, "point");
+        await Report(site, id);
+        (await site.Client.GetAsync(Api + $"Clean?id={id}")).EnsureSuccessStatusCode();
+        Assert.False(Directory.Exists(Temp(site, "restore", id.ToString())));
+        Assert.False(Directory.Exists(Temp(site, "storage", id.ToString())));
+
+        await Post(site, "Restore", new { id, createPreRestore = false });
+
+        var log = site.Get<ISyncLogEntryService>();
+        await Until(() => log.GetByReference(id)?.Status == LogEntrtyStatus.Error, "the failed restore");
+        Assert.Contains("Import", log.GetByReference(id)!.Data);
+    }
+}
