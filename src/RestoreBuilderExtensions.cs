@@ -55,7 +55,7 @@ internal static class RestoreBuilderExtensions
                 options.HandlerDefaults.GuidNames = true;
 
                 // backups could include hash for checksums?
-                options.HandlerDefaults.Settings.Add("IncludeFileHash", "true");
+                options.HandlerDefaults.Settings["IncludeFileHash"] = "true";
             }
 
             // The TemplateHandler default is added only when no handlers are configured at all;

@@ -83,7 +83,10 @@ internal abstract class SyncRestoreStrategyBase
     {
         // Every sync pack call is scoped to this request's restore folder and the configured set
         // and groups; the call itself runs synchronously and is only wrapped as a finished task.
-        return await Task.FromResult(Attempt.Succeed(action.Invoke(request.ToSyncPackRequest(GetFolder(request), _restoreOptions.RestoreSet, _restoreOptions.RestoreGroups)).ToStepResponse(request)));
+        // An unsuccessful response (e.g. a cancelled validation) fails the step.
+        var response = action.Invoke(request.ToSyncPackRequest(GetFolder(request), _restoreOptions.RestoreSet, _restoreOptions.RestoreGroups));
+        if (!response.Success) return await Task.FromResult(Attempt.Fail(response.ToStepResponse(request), new Exception(response.Message)));
+        return await Task.FromResult(Attempt.Succeed(response.ToStepResponse(request)));
     }
 
     protected string GetFolder(SyncProcessingRequest request)

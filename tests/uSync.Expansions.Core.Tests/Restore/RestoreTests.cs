@@ -5,10 +5,14 @@ using System.Text.Json;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 
 using Newtonsoft.Json.Linq;
 
 using Umbraco.Cms.Core;
+using Umbraco.Cms.Core.Composing;
+using Umbraco.Cms.Core.DependencyInjection;
+using Umbraco.Cms.Core.IO;
 using Umbraco.Cms.Core.Models;
 using Umbraco.Cms.Core.Services;
 using Umbraco.Cms.Core.Strings;
@@ -25,6 +29,21 @@ using uSync.Expansions.Core.Tests.Packs;
 using File = System.IO.File;
 
 namespace uSync.Expansions.Core.Tests.Restore;
+
+/// <summary>
+///  an add-on that keeps restore points elsewhere: swaps the archive store when the site's
+///  settings name a folder.
+/// </summary>
+[ComposeAfter(typeof(uSyncExpansionsCoreComposer))]
+public class RestoreStoreComposer : IComposer
+{
+    public void Compose(IUmbracoBuilder builder)
+    {
+        if (builder.Config["Tests:RestoreStore"] is not { } folder) return;
+        builder.AddRestoreFileSystem(p => new PhysicalFileSystem(p.GetRequiredService<IIOHelper>(),
+            p.GetRequiredService<Umbraco.Cms.Core.Hosting.IHostingEnvironment>(), p.GetRequiredService<ILogger<PhysicalFileSystem>>(), folder, "/store"));
+    }
+}
 
 /// <summary>
 ///  restore points as the back office runs them: queued through the API, carried out step by step
@@ -139,7 +158,11 @@ public class RestoreTests
     [Fact]
     public async Task ScanAddsZipsWithoutRowsAndDropsRowsWithoutZips()
     {
-        await using var site = await TestSite.StartAsync();
+        // a handler default set in config as well as by the restore set's own defaults.
+        await using var site = await TestSite.StartAsync(settings: new Dictionary<string, string?>
+        {
+            ["uSync:Restore:Handlers:HandlerDefaults:Settings:IncludeFileHash"] = "false",
+        });
         var lost = await Create(site, "lost zip");
         var kept = await Create(site, "lost row");
         File.Delete(Zip(site, lost));
@@ -184,5 +207,86 @@ public class RestoreTests
         var log = site.Get<ISyncLogEntryService>();
         await Until(() => log.GetByReference(id)?.Status == LogEntrtyStatus.Error, "the failed restore");
         Assert.Contains("Import", log.GetByReference(id)!.Data);
+    }
+
+    [Fact]
+    public async Task CancelledValidationStopsTheRestore()
+    {
+        await using var site = await TestSite.StartAsync();
+        var tree = PackSites.Seed(site);
+        var id = await Create(site, "point");
+        var content = site.Get<IContentService>();
+        var home = content.GetById(tree.Home)!;
+        home.SetValue("title", "Changed");
+        content.Save(home);
+        await Report(site, id);
+        var errors = new List<JsonElement>();
+        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(site.Client.BaseAddress!, "umbraco/backoffice/SyncQueueHub")).Build();
+        hub.On<JsonElement>("p", x => { if (x.GetProperty("event").GetString() == "Error") lock (errors) errors.Add(x); });
+        await hub.StartAsync();
+
+        uSyncPackEvent cancel = e => { e.Cancel = true; e.CancellationMessage = "not now"; };
+        SyncPackService.ValidatingPack += cancel;
+        try
+        {
+            await Post(site, "Restore", new { id, createPreRestore = false });
+            await Until(() => { lock (errors) return errors.Count > 0; }, "the failed validation");
+        }
+        finally { SyncPackService.ValidatingPack -= cancel; }
+
+        Assert.Equal("Changed", content.GetById(tree.Home)!.GetValue<string>("title"));
+        Assert.Null(site.Get<ISyncLogEntryService>().GetByReference(id));
+    }
+
+    [Theory]
+    [InlineData(true, 0, new[] { "today" })]
+    [InlineData(true, 5, new[] { "today", "yesterday" })]
+    [InlineData(false, 0, new[] { "today", "yesterday", "last month" })]
+    public async Task CleanUpKeepsTheNewestPoints(bool cleanUp, int keepForDays, string[] left)
+    {
+        await using var site = await TestSite.StartAsync(settings: new Dictionary<string, string?>
+        {
+            ["uSync:Restore:Settings:CleanUp"] = cleanUp.ToString(),
+            ["uSync:Restore:Settings:KeepLast"] = "1",
+            ["uSync:Restore:Settings:KeepForDays"] = keepForDays.ToString(),
+        });
+        var points = site.Get<ISyncRestorePointService>();
+        foreach (var (name, age) in new[] { ("yesterday", 1), ("last month", 30), ("today", 0) })
+            points.Save(new RestorePoint { Key = Guid.NewGuid(), Name = name, Action = "test", User = "u", Created = DateTime.Now.AddDays(-age) });
+
+        var cleanup = site.App.Services.GetServices<IHostedService>().OfType<RestoreCleanupHostedService>().Single();
+        await cleanup.PerformExecuteAsync(null);
+
+        Assert.Equal(left, (await GetAll(site)).Select(x => (string?)x["name"]));
+    }
+
+    /// <summary>
+    ///  what other add-ons use: the create strategy one step per call, a swapped archive store,
+    ///  and the tree nodes the sync tree finds.
+    /// </summary>
+    [Fact]
+    public async Task CallersCreateInlineIntoTheirOwnStore()
+    {
+        var root = TestSite.NewRoot();
+        var store = Path.Combine(root, "store");
+        await using var site = await TestSite.StartAsync(root, new Dictionary<string, string?> { ["Tests:RestoreStore"] = store });
+        PackSites.Seed(site);
+
+        var request = new SyncPackRequest { RequestId = Guid.NewGuid(), PageSize = 25 };
+        var calls = 0;
+        for (var done = false; !done && calls < 50; calls++)
+        {
+            var response = await site.Get<SyncPackService>().CreateRestorePoint("inline", "caller", request);
+            request.AdditionalData = response.AdditionalData;
+            done = response.AllPagesProcessed;
+        }
+
+        Assert.InRange(calls, 7, 49);
+        Assert.True(File.Exists(Path.Combine(store, request.RequestId + ".zip")));
+        Assert.False(File.Exists(Zip(site, request.RequestId)));
+        Assert.Equal("inline", (string?)(await GetAll(site)).Single()["name"]);
+
+        var nodes = site.Get<SyncTreeNodeCollection>();
+        Assert.All(new[] { "uSyncRestore", "uSyncQueue" }, id => Assert.False(nodes.Single(x => x.Id == id).Disabled));
     }
 }
