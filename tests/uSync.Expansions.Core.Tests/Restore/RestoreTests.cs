@@ -118,7 +118,8 @@ public class RestoreTests
         File.WriteAllText(photo, "other bytes");
 
         var report = await Report(site, id);
-        Console.WriteLine(string.Join(",", report.Select(x => $"{x["name"]}:{x["itemType"]}:{x["change"]}")));
+        // the restore set's groups: settings and content (templates are in "files").
+        Assert.Equal(["About", "Greeting", "Home", "Photo", "Text", "en-US", "page", "testImage"], report.Select(x => (string)x["name"]!).Order(StringComparer.Ordinal));
         Assert.Equal("Home", (string?)report.Single(x => (int)x["change"]! != 0)["name"]);
 
         Assert.Equal(id, await Post(site, "Restore", new { id, createPreRestore = true }));
