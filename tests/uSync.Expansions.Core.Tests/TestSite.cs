@@ -42,6 +42,15 @@ public sealed class TestSite : IAsyncDisposable
         await drained.Task.WaitAsync(TimeSpan.FromSeconds(30));
     }
 
+    /// <summary>
+    ///  waits (up to 30 s) for background work to make the condition true.
+    /// </summary>
+    public static async Task Until(Func<bool> done, string what = "the condition")
+    {
+        for (var i = 0; i < 600 && !done(); i++) await Task.Delay(50);
+        Assert.True(done(), "timed out waiting for " + what);
+    }
+
     public static string NewRoot()
     {
         var root = Path.Combine(Path.GetTempPath(), "usx-tests", Guid.NewGuid().ToString("N"));

@@ -26,16 +26,6 @@ public class CacheTests
         catch (IOException) { return false; }
     }
 
-    private static async Task Until(Func<bool> condition)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            Assert.True(DateTime.UtcNow < end, "timed out");
-            await Task.Delay(50);
-        }
-    }
-
     private static async Task<JToken> Send(TestSite site, HttpMethod method, string action, object? body = null)
     {
         var request = new HttpRequestMessage(method, Api + action);
@@ -59,7 +49,7 @@ public class CacheTests
 
         // start from an empty cache once the saves of the seeding are cached (the last is the member type).
         var file = CacheFile(site, "publisher");
-        await Until(() => FileHas(file, items.Udis["MemberType"]));
+        await TestSite.Until(() => FileHas(file, items.Udis["MemberType"]));
         Assert.True((bool)await Send(site, HttpMethod.Post, "ClearCaches?set=publisher"));
         Assert.Equal(0, (int)(await Send(site, HttpMethod.Get, "GetCacheStatus?set=publisher"))["count"]!);
 
@@ -70,7 +60,7 @@ public class CacheTests
         Assert.Equal((true, 2), ((bool)status["enabled"]!, (int)status["count"]!));
 
         Assert.True((bool)await Send(site, HttpMethod.Post, "Flush?set=publisher"));
-        await Until(() => FileHas(file, child) && !FileHas(file, items.Udis["MemberType"]));
+        await TestSite.Until(() => FileHas(file, child) && !FileHas(file, items.Udis["MemberType"]));
 
         status = await Send(site, HttpMethod.Post, "ToggleCaches?enabled=false&set=publisher");
         Assert.Equal((false, 0), ((bool)status["enabled"]!, (int)status["count"]!));
@@ -90,15 +80,15 @@ public class CacheTests
             var file = CacheFile(site, "publisher");
 
             // content, media, member type and data type saves are cached and saved.
-            await Until(() => new[] { "Child", "Image", "MemberType", "Text" }.All(x => FileHas(file, items.Udis[x])));
+            await TestSite.Until(() => new[] { "Child", "Image", "MemberType", "Text" }.All(x => FileHas(file, items.Udis[x])));
 
             var spare = SmallSite.NewDataType(Constants.PropertyEditors.Aliases.TextBox, "Spare");
             site.Get<IDataTypeService>().Save(spare);
-            await Until(() => FileHas(file, spare.GetUdi()));
+            await TestSite.Until(() => FileHas(file, spare.GetUdi()));
 
             site.Get<IDataTypeService>().Delete(spare);
             site.Get<IContentService>().Delete(items.Child);
-            await Until(() => !FileHas(file, spare.GetUdi()) && !FileHas(file, items.Udis["Child"]));
+            await TestSite.Until(() => !FileHas(file, spare.GetUdi()) && !FileHas(file, items.Udis["Child"]));
 
             // cached through the API, not saved until the site stops.
             relation = items.Udis["Relation"];

@@ -56,11 +56,8 @@ public class QueueTests
     private static async Task<SyncLogEntry> WaitForStatus(TestSite site, Guid key, LogEntrtyStatus status)
     {
         var log = site.Get<ISyncLogEntryService>();
-        for (var i = 0; i < 400 && log.GetByReference(key)?.Status != status; i++)
-            await Task.Delay(50);
-        var entry = log.GetByReference(key)!;
-        Assert.Equal(status, entry.Status);
-        return entry;
+        await TestSite.Until(() => log.GetByReference(key)?.Status == status, $"status {status}");
+        return log.GetByReference(key)!;
     }
 
     private static SyncLogEntry Enqueue(TestSite site, QueuedItem item)
@@ -186,7 +183,7 @@ public class QueueTests
         Assert.Equal(2, log.PagedByStatusRange(LogEntrtyStatus.Scheduled, LogEntrtyStatus.Completed, 1, 10).TotalItems);
         Assert.Equal(0, log.PagedByStatusRange(LogEntrtyStatus.Processing, LogEntrtyStatus.Processing, 1, 10).TotalItems);
 
-        for (var i = 0; i < 400 && refreshed.Count < 3; i++) await Task.Delay(50);
+        await TestSite.Until(() => { lock (refreshed) return refreshed.Count >= 3; }, "three hub messages");
         lock (refreshed)
         {
             Assert.Equal(3, refreshed.Count);

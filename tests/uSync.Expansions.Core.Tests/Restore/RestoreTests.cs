@@ -53,12 +53,6 @@ public class RestoreTests
 {
     private const string Api = "/umbraco/backoffice/uSync/uSyncRestorePointApi/";
 
-    private static async Task Until(Func<bool> done, string what)
-    {
-        for (var i = 0; i < 600 && !done(); i++) await Task.Delay(50);
-        Assert.True(done(), "timed out waiting for " + what);
-    }
-
     private static async Task<Guid> Post(TestSite site, string action, object body)
     {
         var response = await site.Client.PostAsJsonAsync(Api + action, body);
@@ -78,14 +72,14 @@ public class RestoreTests
     {
         var id = await Post(site, "Create", new { name, source = "test", includeMedia });
         var points = site.Get<ISyncRestorePointService>();
-        await Until(() => points.GetAll().Any(x => x.Key == id), "restore point " + name);
+        await TestSite.Until(() => points.GetAll().Any(x => x.Key == id), "restore point " + name);
         return id;
     }
 
     private static async Task<JArray> Report(TestSite site, Guid id)
     {
         Assert.Equal(id, await Post(site, "Report", new { id }));
-        await Until(() => File.Exists(Temp(site, "storage", id.ToString(), "final.json")), "the report");
+        await TestSite.Until(() => File.Exists(Temp(site, "storage", id.ToString(), "final.json")), "the report");
         return JArray.Parse(await site.Client.GetStringAsync(Api + $"GetReport?id={id}"));
     }
 
@@ -124,7 +118,7 @@ public class RestoreTests
 
         Assert.Equal(id, await Post(site, "Restore", new { id, createPreRestore = true }));
         var log = site.Get<ISyncLogEntryService>();
-        await Until(() => log.GetByReference(id)?.Status == LogEntrtyStatus.Completed, "the restore");
+        await TestSite.Until(() => log.GetByReference(id)?.Status == LogEntrtyStatus.Completed, "the restore");
         Assert.Equal("Welcome", content.GetById(tree.Home)!.GetValue<string>("title"));
         Assert.Equal("photo bytes", File.ReadAllText(photo));
 
@@ -206,7 +200,7 @@ public class RestoreTests
         await Post(site, "Restore", new { id, createPreRestore = false });
 
         var log = site.Get<ISyncLogEntryService>();
-        await Until(() => log.GetByReference(id)?.Status == LogEntrtyStatus.Error, "the failed restore");
+        await TestSite.Until(() => log.GetByReference(id)?.Status == LogEntrtyStatus.Error, "the failed restore");
         Assert.Contains("Import", log.GetByReference(id)!.Data);
     }
 
@@ -231,7 +225,7 @@ public class RestoreTests
         try
         {
             await Post(site, "Restore", new { id, createPreRestore = false });
-            await Until(() => { lock (errors) return errors.Count > 0; }, "the failed validation");
+            await TestSite.Until(() => { lock (errors) return errors.Count > 0; }, "the failed validation");
         }
         finally { SyncPackService.ValidatingPack -= cancel; }
 
