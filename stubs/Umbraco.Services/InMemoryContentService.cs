@@ -89,12 +89,7 @@ public partial class InMemoryContentService : InMemoryServiceBase
         var items = contents.ToList();
         foreach (var content in items)
         {
-            if (!content.HasIdentity)
-            {
-                content.CreatorId = userId;
-            }
-            content.WriterId = userId;
-            Store.Save(content);
+            SaveAs(content, userId);
         }
 
         Publish(new ContentSavedNotification(items, messages));
@@ -142,12 +137,7 @@ public partial class InMemoryContentService : InMemoryServiceBase
     public void SaveBlueprint(IContent content, int userId = Constants.Security.SuperUserId)
     {
         content.Blueprint = true;
-        if (!content.HasIdentity)
-        {
-            content.CreatorId = userId;
-        }
-        content.WriterId = userId;
-        Store.Save(content);
+        SaveAs(content, userId);
         Publish(new ContentSavedBlueprintNotification(content, new EventMessages()));
     }
 

@@ -80,12 +80,7 @@ public partial class InMemoryMediaService : InMemoryServiceBase
         var items = medias.ToList();
         foreach (var media in items)
         {
-            if (!media.HasIdentity)
-            {
-                media.CreatorId = userId;
-            }
-            media.WriterId = userId;
-            Store.Save(media);
+            SaveAs(media, userId);
         }
 
         Publish(new MediaSavedNotification(items, messages));

@@ -43,6 +43,17 @@ public abstract class InMemoryServiceBase
 
     protected static bool HasIds(int[]? ids) => ids != null && ids.Length > 0;
 
+    /// <summary>Stamps the user as writer (and creator of a new item), then stores the item.</summary>
+    protected void SaveAs(IContentBase item, int userId)
+    {
+        if (!item.HasIdentity)
+        {
+            item.CreatorId = userId;
+        }
+        item.WriterId = userId;
+        Store.Save(item);
+    }
+
     /// <summary>Saves a folder (EntityContainer) of the given contained type, with EntityContainerSavedNotification.</summary>
     protected Attempt<OperationResult<OperationResultType, EntityContainer>?> CreateContainer(Guid containedObjectType, int parentId, Guid key, string name, int userId)
     {
