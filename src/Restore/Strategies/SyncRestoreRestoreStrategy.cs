@@ -70,18 +70,20 @@ internal class SyncRestoreRestoreStrategy : SyncRestoreStrategyBase, ISyncProces
         ];
 
     private async Task<Attempt<SyncProcessingStepResponse>> ImportFiles(SyncProcessingRequest request) {
-        // The log entry is opened in the first import step, with status Processing; ImportResults
-        // marks it Completed. A failure in between leaves it at Processing.
-        _logEntryService.AddEntry(new SyncLogEntry() {
-            ReferenceKey = request.Id,
-            MessageType = "Restore",
-            Name = request.Title,
-            Scheduled = uSyncExpansions.Queue.ScheduledMinDate,
-            Submitted = DateTime.Now,
-            Status = Queue.Models.LogEntrtyStatus.Processing,
-            User = request.User ?? "Background",
-            Message = ""
-        });
+        // The point's log entry is opened in the first import step, with status Processing, only when
+        // it has none yet: on a later restore the queue has already set that entry back to Processing.
+        // ImportResults marks it Completed.
+        if (_logEntryService.GetByReference(request.Id) is null)
+            _logEntryService.AddEntry(new SyncLogEntry() {
+                ReferenceKey = request.Id,
+                MessageType = "Restore",
+                Name = request.Title,
+                Scheduled = uSyncExpansions.Queue.ScheduledMinDate,
+                Submitted = DateTime.Now,
+                Status = Queue.Models.LogEntrtyStatus.Processing,
+                User = request.User ?? "Background",
+                Message = ""
+            });
 
         return await this.PerformSyncPackAction(request, _syncPackService.ImportWebsiteFiles);
     }

@@ -204,6 +204,34 @@ public class RestoreTests
         Assert.Contains("Import", log.GetByReference(id)!.Data);
     }
 
+    /// <summary>
+    ///  every restore of a point ends with the point's audit entry Completed, the second as the first.
+    /// </summary>
+    [Fact]
+    public async Task RestoringAPointAgainCompletesItsEntry()
+    {
+        await using var site = await TestSite.StartAsync();
+        var tree = PackSites.Seed(site);
+        var id = await Create(site, "point");
+        var content = site.Get<IContentService>();
+        var log = site.Get<ISyncLogEntryService>();
+        IEnumerable<SyncLogEntry> Entries() => log.GetAll().Where(x => x.ReferenceKey == id);
+
+        for (var run = 1; run <= 2; run++)
+        {
+            (await site.Client.GetAsync(Api + $"Clean?id={id}")).EnsureSuccessStatusCode();
+            var home = content.GetById(tree.Home)!;
+            home.SetValue("title", "Changed");
+            content.Save(home);
+            await Report(site, id);
+            await Post(site, "Restore", new { id, createPreRestore = false });
+            await TestSite.Until(() => content.GetById(tree.Home)!.GetValue<string>("title") == "Welcome"
+                && Entries().All(x => x.Status == LogEntrtyStatus.Completed), $"restore {run} completed");
+        }
+
+        Assert.Equal("Restored", Entries().Single().Message);
+    }
+
     [Fact]
     public async Task CancelledValidationStopsTheRestore()
     {
