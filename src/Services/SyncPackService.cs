@@ -696,10 +696,11 @@ public sealed class SyncPackService
 
     private MemoryStream PackFiles(SyncPackRequest request, IEnumerable<string> files)
     {
-        // With no files the result is null, not an empty zip.
+        // Only this page's files are packed (all of them with paging off); with no files on the page
+        // the result is null, not an empty zip.
+        if (request.PageSize > 0) files = files.GetPage(request.PageNumber, request.PageSize);
         if (files.Any())
         {
-            if (request.PageSize > 0) _ = files.GetPage(request.PageNumber, request.PageSize);
             // Files are copied into a fresh temp folder, so the zip holds only the required files.
             var tempFolder = GetTempFolder();
 

@@ -243,6 +243,29 @@ public class MediaPackTests(TwoSites sites) : IClassFixture<TwoSites>
     }
 
     [Fact]
+    public void WebsiteFilesArePackedOnePageAtATime()
+    {
+        string[] files = ["wwwroot/paged/one.css", "wwwroot/paged/two.css", "wwwroot/paged/three.css"];
+        foreach (var file in files) Write(A, file, Path.GetFileName(file));
+        var import = Request(B);
+        B.Get<SyncPackFileService>().SaveRequiredFiles(import.Folder!, "files.config", files);
+
+        // a caller pages until there is no zip: one file a page.
+        var request = Request(A);
+        request.PageSize = 1;
+        for (; A.Get<SyncPackService>().PackWebsiteFiles(request, files) is { } zip; request.PageNumber++)
+        {
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Read, true))
+                Assert.Equal(files[request.PageNumber], Assert.Single(archive.Entries).FullName);
+            Unpack(B, import, zip);
+        }
+
+        Assert.Equal(files.Length, request.PageNumber);
+        B.Get<SyncPackService>().ImportWebsiteFiles(import);
+        Assert.Equal(files.Select(Path.GetFileName), files.Select(x => Read(B, x)));
+    }
+
+    [Fact]
     public void HashReportsOnlyChangedFilesAndAppliesExclusions()
     {
         Write(A, "Views/rules/kept.cshtml", "kept");
