@@ -6,12 +6,15 @@ using Umbraco.Cms.Core.Models;
 using File = System.IO.File;
 using Umbraco.Cms.Core.Services;
 using Umbraco.Cms.Core.Strings;
+using Umbraco.Extensions;
 
 using uSync.Core;
 using uSync.Core.Dependency;
+using uSync.Core.Sync;
 using uSync.Expansions.Core.Physical;
 using uSync.Expansions.Core.Restore;
 using uSync.Expansions.Core.Services;
+using uSync.Expansions.Core.Tests.Dependencies;
 using uSync.Expansions.Core.Tests.Packs;
 
 namespace uSync.Expansions.Core.Tests.Media;
@@ -139,6 +142,39 @@ public class MediaPackTests(TwoSites sites) : IClassFixture<TwoSites>
 
         Assert.Equal("one", Read(B, "wwwroot/media/ef56/one.png"));
         Assert.Equal("two", Read(B, "wwwroot/media/ef57/two.png"));
+    }
+
+    [Fact]
+    public void PickedMediaAndLinkedPagesTravelWithAPage()
+    {
+        Write(A, "wwwroot/media/li01/picked.png", "picked");
+        var photo = AddMedia(A, "Picked", "/media/li01/picked.png");
+        var strings = A.Get<IShortStringHelper>();
+        var type = new ContentType(strings, -1) { Alias = "linking", Name = "Linking" };
+        foreach (var (alias, editor) in new[] { ("photo", Constants.PropertyEditors.Aliases.MediaPicker), ("link", Constants.PropertyEditors.Aliases.ContentPicker) })
+        {
+            var dataType = SmallSite.NewDataType(editor, alias);
+            A.Get<IDataTypeService>().Save(dataType);
+            type.AddPropertyType(new PropertyType(strings, dataType, alias));
+        }
+        A.Get<IContentTypeService>().Save(type);
+        var content = A.Get<IContentService>();
+        var other = new Content("Other", -1, type);
+        content.Save(other);
+        var page = new Content("Linking", -1, type);
+        page.SetValue("photo", new GuidUdi("media", photo).ToString());
+        page.SetValue("link", other.GetUdi().ToString());
+        content.Save(page);
+
+        var export = Request(A);
+        export.HandlerSet = "Default";
+        export.Items = [new SyncItem(DependencyFlags.IncludeAll) { Name = "Linking", Udi = page.GetUdi() }];
+        Assert.True(A.Get<SyncDependencyService>().GetDependencies(export).Success);
+
+        var linked = A.Get<SyncPackFileService>().LoadDependencies(export.Folder!).Where(x => x.Flags == DependencyFlags.IncludeLinked);
+        Assert.Equal([new GuidUdi("media", photo), other.GetUdi()], linked.Select(x => x.Udi));
+        A.Get<SyncPackService>().ExportMedia(export);
+        Assert.Equal("picked", File.ReadAllText(Assert.Single(Directory.GetFiles(export.Folder!, "*.png", SearchOption.AllDirectories))));
     }
 
     [Fact]
