@@ -105,9 +105,9 @@ internal class RestoreFileManager
     public RestorePoint? GetRestorePointFromZip(Stream fileStream)
     {
         using var zipArchive = new ZipArchive(fileStream);
-        // Matches on the entry name alone, while GetEntry below looks up the full path, so an
-        // entry nested in a folder would pass this check and then fail.
-        if (!zipArchive.Entries.Any(x => x.Name.Equals(uSyncRestorePoints.RestoreFile)))
+        // Matches on the full path that GetEntry below looks up, so an archive whose restore file
+        // is nested in a folder is not a restore point.
+        if (!zipArchive.Entries.Any(x => x.FullName.Equals(uSyncRestorePoints.RestoreFile)))
             return null;
 
         using var restoreFileStream = zipArchive

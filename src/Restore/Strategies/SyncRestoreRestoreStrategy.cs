@@ -61,6 +61,7 @@ internal class SyncRestoreRestoreStrategy : SyncRestoreStrategyBase, ISyncProces
     /// </summary>
     protected List<SyncProcessingStep> RestoreSteps()
         => [
+            new ("Extract", "Extracting", "icon-box", Extract),
             new ("Validate", "Validating", "icon-plugin", this.Validate),
             new ("Files", "Importing files", "icon-box", ImportFiles),
             new ("Media", "Importing Media", "icon-pictures-alt-2", ImportMedia),

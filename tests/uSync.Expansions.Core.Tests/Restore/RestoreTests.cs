@@ -163,6 +163,9 @@ public class RestoreTests
         File.Delete(Zip(site, lost));
         var points = site.Get<ISyncRestorePointService>();
         points.Delete(points.GetAll().Single(x => x.Key == kept).Id);
+        // an archive with its restore file in a folder is not a restore point.
+        using (var nested = System.IO.Compression.ZipFile.Open(Zip(site, Guid.NewGuid()), System.IO.Compression.ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(nested.CreateEntry("inner/restore.json").Open())) writer.Write("{}");
 
         var scan = JObject.Parse(await site.Client.GetStringAsync(Api + "Scan"));
 
@@ -183,8 +186,8 @@ public class RestoreTests
     }
 
     /// <summary>
-    ///  a restore needs the folder its report extracted: after Clean, the import fails and the
-    ///  audit entry the restore opened is marked Error.
+    ///  an archive holding a config that is not XML: the import fails and the audit entry the
+    ///  restore opened is marked Error.
     /// </summary>
     [Fact]
     public async Task FailingRestoreStepMarksTheAuditEntryError()
@@ -192,10 +195,13 @@ public class RestoreTests
         await using var site = await TestSite.StartAsync();
         PackSites.Seed(site);
         var id = await Create(site, "point");
-        await Report(site, id);
-        (await site.Client.GetAsync(Api + $"Clean?id={id}")).EnsureSuccessStatusCode();
-        Assert.False(Directory.Exists(Temp(site, "restore", id.ToString())));
-        Assert.False(Directory.Exists(Temp(site, "storage", id.ToString())));
+        using (var zip = System.IO.Compression.ZipFile.Open(Zip(site, id), System.IO.Compression.ZipArchiveMode.Update))
+        {
+            var config = zip.Entries.First(x => x.FullName.Contains("Content") && x.Name.EndsWith(".config"));
+            config.Delete();
+            using var writer = new StreamWriter(zip.CreateEntry(config.FullName).Open());
+            writer.Write("not xml");
+        }
 
         await Post(site, "Restore", new { id, createPreRestore = false });
 
@@ -223,7 +229,8 @@ public class RestoreTests
             var home = content.GetById(tree.Home)!;
             home.SetValue("title", "Changed");
             content.Save(home);
-            await Report(site, id);
+            // the second restore runs straight after Clean: it extracts the archive itself.
+            if (run == 1) await Report(site, id);
             await Post(site, "Restore", new { id, createPreRestore = false });
             await TestSite.Until(() => content.GetById(tree.Home)!.GetValue<string>("title") == "Welcome"
                 && Entries().All(x => x.Status == LogEntrtyStatus.Completed), $"restore {run} completed");
