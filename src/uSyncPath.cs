@@ -18,8 +18,8 @@ public static class uSyncPath
         // mismatch exception.
         if (file.Length > rootPath.Length)
         {
-            // The prefix check ignores case.
-            if (!file.StartsWith(rootPath, StringComparison.InvariantCultureIgnoreCase))
+            // The prefix check ignores case and needs a separator after the root.
+            if (!file.StartsWith(rootPath + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
             {
                 throw new ArgumentException("file is not in root path", nameof(file));
             }

@@ -188,10 +188,7 @@ public class SyncCacheService
     private void EnsureCache(string setName)
     {
         var name = GetCacheName(setName);
-        if (!_caches.ContainsKey(name))
-        {
-            _caches[name] = new SyncDependencyAppCache(_cacheFolder);
-        }
+        _caches.GetOrAdd(name, _ => new SyncDependencyAppCache(_cacheFolder));
     }
 
     private IPersitingAppCache GetSetCache(string setName)
@@ -251,8 +248,8 @@ public class SyncCacheService
 
     public void CacheTreeItems(IEnumerable<TreeChange<IContent>> changes, SyncCacheOptions options)
     {
-        // Every exception in the content path is swallowed, unlike the media overload, which lets
-        // errors from removal propagate.
+        // Every exception in the content path is logged and not thrown, unlike the media overload,
+        // which lets errors from removal propagate.
         try
         {
             if (!CacheEnabled(options.SetName)) return;
@@ -277,7 +274,10 @@ public class SyncCacheService
                 CacheItems(changed, options);
             }
         }
-        catch { }
+        catch (Exception ex)
+        {
+            _logger.LogWarning(ex, "Failed to cache content tree changes");
+        }
     }
 
     /// <summary>

@@ -29,7 +29,8 @@ namespace uSync.Expansions.Core.Extensions {
 
         public static int ExpectedPageCount(this SyncPackRequestBase request, int total) {
             // This rounds up, so a partial last page still counts: a total of 25 with PageSize 10
-            // gives 3.
+            // gives 3. A PageSize of 0 is one unpaged page.
+            if (request.PageSize == 0) return 1;
             return (int)System.Math.Ceiling((double)total / request.PageSize);
         }
     }

@@ -35,6 +35,7 @@ public abstract class SyncItemManagerEntityBase : SyncItemManagerIndexBase<int>
 	{
 		var uot = _services.EntityService.GetObjectType(id);
 		var item = _services.EntityService.Get(id, uot);
+		if (item is null) return null;
 		var entityType = UdiEntityTypeHelper.FromUmbracoObjectType(uot);
 
 		return new SyncLocalItem(item.Id)

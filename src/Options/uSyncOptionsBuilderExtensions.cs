@@ -23,7 +23,7 @@ public static class uSyncOptionsBuilderExtensions
         builder.Services.AddSingleton<uSyncOptionsRepo>();
         // The repo keeps no database state and resolves the ambient scope on each call, so one
         // shared instance serves all callers.
-        builder.Services.AddSingleton<uSyncOptionsService>();
+        builder.Services.AddSingleton<IuSyncOptionsService, uSyncOptionsService>();
 
         // register migrations
         builder.uSyncMigrations()

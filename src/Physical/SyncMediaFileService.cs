@@ -118,6 +118,7 @@ namespace uSync.Expansions.Core.Physical
             logger.LogDebug("CopyMediaFile: {Id} {folder}", item.Id, folder);
 
             var (source, sourceStream) = GetMediaFileStream(item);
+            using var _ = sourceStream;
 
             if (sourceStream != null)
             {
@@ -149,7 +150,7 @@ namespace uSync.Expansions.Core.Physical
                 // Media service paths are rooted, so "media/a.jpg" becomes "/media/a.jpg".
                 string fixedSource = source.EnsureStartsWith("/");
 
-                var sourceStream = mediaService.GetMediaFileContentStream(fixedSource);
+                using var sourceStream = mediaService.GetMediaFileContentStream(fixedSource);
                 if (sourceStream != null)
                 {
                     // Without safe names the media path is written as-is, with "/" turned into the
@@ -282,10 +283,9 @@ namespace uSync.Expansions.Core.Physical
         private string GetGenericMediaPath(string source)
         {
             // Paths are stored under "/media" in the sync folder so a site with a different media
-            // path can restore them; only a leading match is meant, though Replace swaps every
-            // occurrence.
+            // path can restore them; only the leading match is swapped.
             if (source.StartsWith(_mediaPath) && !s_DefaultMediaPath.Equals(_mediaPath))
-                return source.Replace(_mediaPath, s_DefaultMediaPath);
+                return s_DefaultMediaPath + source[_mediaPath.Length..];
 
             return source;
         }
@@ -298,7 +298,7 @@ namespace uSync.Expansions.Core.Physical
             // Reverse of GetGenericMediaPath: a stored "/media/..." path is moved under this
             // site's configured media path.
             if (source.StartsWith(s_DefaultMediaPath) && !s_DefaultMediaPath.Equals(_mediaPath))
-                return source.Replace(s_DefaultMediaPath, _mediaPath);
+                return _mediaPath + source[s_DefaultMediaPath.Length..];
 
             return source;
         }

@@ -370,7 +370,7 @@ public class SyncPackFileService
 
         if (!_syncFileService.DirectoryExists(absFolder)) return Enumerable.Empty<string>();
 
-        var folders = _syncFileService.GetDirectories(_siteRoot);
+        var folders = _syncFileService.GetDirectories(absFolder);
 
         var changed = new List<string>();
 

@@ -219,5 +219,5 @@ public sealed class SyncDependencyService
     /// gives 40 + 10 &gt;= 45.
     /// </summary>
     private static bool IsPagingComplete(int page, int pageSize, int total)
-        => pageSize == 0 || ((page * pageSize) + pageSize >= total);
+        => pageSize <= 0 || ((page * pageSize) + pageSize >= total);
 }

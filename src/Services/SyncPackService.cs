@@ -368,7 +368,7 @@ public sealed class SyncPackService
                 .Select(x => x.Replace("{siteName}", _siteName))
                 .ToList();
 
-            AddReplacements(files, replacements);
+            AddReplacements(files.Select(x => Path.Combine(packFolder, x)), replacements);
         }
 
         return SyncPackResponseHelper.Succeed(count, true);
@@ -407,9 +407,9 @@ public sealed class SyncPackService
                     {
                         // The replacement keeps capture group 1 and writes a literal {siteName}
                         // token after it, so each pattern needs a first group. The file is saved
-                        // once for each pattern that matches.
-                        var updated = Regex.Replace(contents, replacement, "$1{siteName}", RegexOptions.IgnoreCase);
-                        _syncFileService.SaveFile(file, updated);
+                        // once for each pattern that matches, with the earlier ones kept.
+                        contents = Regex.Replace(contents, replacement, "$1{siteName}", RegexOptions.IgnoreCase);
+                        _syncFileService.SaveFile(file, contents);
                     }
                 }
             }
@@ -583,7 +583,7 @@ public sealed class SyncPackService
             foreach (var mediaKey in page)
             {
                 idx++;
-                request.SendUpdate($"{mediaKey}", idx, page.Count);
+                request.SendUpdate($"{mediaKey}", idx, mediaKeys.Count());
                 _mediaFileService.CopyMediaFile(mediaKey, tempFolder);
             }
 
@@ -631,7 +631,7 @@ public sealed class SyncPackService
             foreach (var mediaFile in page)
             {
                 idx++;
-                request.SendUpdate($"{mediaFile}", idx, page.Count);                
+                request.SendUpdate($"{mediaFile}", idx, mediaFiles.Count());                
                 _mediaFileService.CopyMediaFile(mediaFile, tempFolder);
             }
 
@@ -1142,9 +1142,9 @@ public sealed class SyncPackService
                 var actions = LoadActions(request.Folder);
 
                 var postActions = ProcessPostActions(request, actions).ToList();
-                // Clean actions run only when there were no post-import actions or some of them
-                // failed.
-                if (postActions.Count == 0 || !postActions.All(x => x.Success))
+                // Clean actions run only when there were no post-import actions or all of them
+                // succeeded.
+                if (postActions.Count == 0 || postActions.All(x => x.Success))
                 {
                     postActions.AddRange(ProcessCleanActions(request, actions));
                 }
@@ -1289,8 +1289,8 @@ public sealed class SyncPackService
             }
             else
             {
-                // Without a handler, the nodes are loaded from the bare handler folder name.
-                items = _uSyncService.LoadOrderedNodes([handlerFolder]);
+                // Without a handler, the nodes are loaded from the handler folder in the pack.
+                items = _uSyncService.LoadOrderedNodes([handlerFileFolder]);
             }
 
             SaveOrderedNodes(folder, handlerFolder, method, items);

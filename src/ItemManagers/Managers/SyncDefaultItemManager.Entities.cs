@@ -60,7 +60,7 @@ public partial class SyncDefaultItemManager : SyncItemManagerBase
                 return ToModel(_services.DataTypeService.GetContainer(id), deduceObjectType, true);
 
             case UmbracoObjectTypes.DocumentBlueprint:
-                return ToModel(_services.ContentService.GetBlueprintById(id), deduceObjectType, true);
+                return ToModel(_services.ContentService.GetBlueprintById(id), deduceObjectType, false);
 
             case UmbracoObjectTypes.Member:
                 return ToModel(_services.MemberService.GetById(id), deduceObjectType, false);
@@ -70,7 +70,7 @@ public partial class SyncDefaultItemManager : SyncItemManagerBase
                 var entity = _services.EntityService.Get(id, deduceObjectType);
                 // The generic branch takes HasChildren from the slim entity, because there is no
                 // typed service to ask.
-                return ToModel(entity, deduceObjectType, entity.HasChildren);
+                return ToModel(entity, deduceObjectType, entity?.HasChildren ?? false);
 
         }
     }
@@ -78,8 +78,8 @@ public partial class SyncDefaultItemManager : SyncItemManagerBase
     /// <summary>
     /// Name is asserted non-null, so an entity without a name passes null into the model.
     /// </summary>
-    private static SyncLocalItem ToModel(IUmbracoEntity entity, UmbracoObjectTypes objectType, bool hasChildren)
-        => new SyncLocalItem(entity.Id)
+    private static SyncLocalItem? ToModel(IUmbracoEntity? entity, UmbracoObjectTypes objectType, bool hasChildren)
+        => entity is null ? null : new SyncLocalItem(entity.Id)
         {
             Name = entity.Name!,
             Udi = entity.GetUdi(),

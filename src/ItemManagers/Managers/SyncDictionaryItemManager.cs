@@ -47,10 +47,10 @@ public class SyncDictionaryItemManager : SyncItemManagerIndexBase<int>, ISyncIte
             });
     }
 
-    protected override SyncLocalItem GetLocalEntity(int id)
+    protected override SyncLocalItem? GetLocalEntity(int id)
     {
-        // The lookup result is used without a null check.
         var item = localizationService.GetDictionaryItemById(id);
+        if (item is null) return null;
 
         var languages = localizationService.GetAllLanguages();
 

@@ -51,7 +51,7 @@ public class SyncLanguageItemManager : SyncItemManagerIndexBase<int>, ISyncItemM
             {
                 _logger.LogDebug("Getting single language: {id}", stringUdi.Id);
                 return _localizationService.GetLanguageByIsoCode(stringUdi.Id)
-                    .AsEnumerableOfOne();
+                    .AsEnumerableOfOne().WhereNotNull();
             }
         }
 
@@ -62,6 +62,7 @@ public class SyncLanguageItemManager : SyncItemManagerIndexBase<int>, ISyncItemM
     protected override SyncLocalItem? GetLocalEntity(int id)
     {
         var item = _localizationService.GetLanguageById(id);
+        if (item is null) return null;
         // The language name shown is its IsoCode, not its culture name.
         return new SyncLocalItem(item.Id)
         {

@@ -32,9 +32,10 @@ public class SyncMacroItemManager : SyncItemManagerIndexBase<int>, ISyncItemMana
         });
     }
 
-    protected override SyncLocalItem GetLocalEntity(int id)
+    protected override SyncLocalItem? GetLocalEntity(int id)
     {
         var item = macroService.GetById(id);
+        if (item is null) return null;
         return new SyncLocalItem(item.Id)
         {
             Name = item.Name,
@@ -47,7 +48,7 @@ public class SyncMacroItemManager : SyncItemManagerIndexBase<int>, ISyncItemMana
     {
         // A non-root Guid udi yields just that macro, with no nested descendants.
         if (!udi.IsRoot && udi is GuidUdi guidUdi)
-            return macroService.GetById(guidUdi.Guid).AsEnumerableOfOne();
+            return macroService.GetById(guidUdi.Guid).AsEnumerableOfOne().WhereNotNull();
 
         return macroService.GetAll();
     }

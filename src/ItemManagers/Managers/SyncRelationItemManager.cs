@@ -42,7 +42,7 @@ public class SyncRelationItemManager : SyncItemManagerIndexBase<int>, ISyncItemM
         // A non-root Guid udi yields that one relation type. Otherwise every type is returned, and
         // the empty array passed in sets no id filter.
         if (!udi.IsRoot && udi is GuidUdi guidUdi)
-            return _relationService.GetRelationTypeById(guidUdi.Guid).AsEnumerableOfOne();
+            return _relationService.GetRelationTypeById(guidUdi.Guid).AsEnumerableOfOne().WhereNotNull();
 
         return _relationService.GetAllRelationTypes([]);
     }
@@ -64,6 +64,7 @@ public class SyncRelationItemManager : SyncItemManagerIndexBase<int>, ISyncItemM
         }
 
         var item = _relationService.GetRelationTypeById(id);
+        if (item is null) return null;
         return new SyncLocalItem(item.Id)
         {
             Name = item.Name,

@@ -20,9 +20,8 @@ public class SyncProcessingBase<T> : SyncProcessingBase, IEquatable<T>
     {
         if (other is null) return false;
 
-        // This compares the two objects through the string comparer, not the alias strings that
-        // GetHashCode uses.
-        return _comparer.Equals(this, other);
+        // Compares the alias strings, as GetHashCode does.
+        return _comparer.Equals(Alias, other.Alias);
     }
     public override int GetHashCode()
         => _comparer.GetHashCode(Alias ?? string.Empty);

@@ -48,9 +48,9 @@ internal class SyncProcessingService : ISyncProcessingService
 
             // Listeners get the error as well, and the caller gets a failed response instead of an
             // exception.
-            _eventAggregator.Publish(new SyncProcessingErrorNotification(request.Id, ex.Message));
+            _eventAggregator.Publish(new SyncProcessingErrorNotification(request?.Id ?? Guid.Empty, ex.Message));
 
-            return new SyncProcessingResponse(request.Id, false) { Message =  ex.Message } ;
+            return new SyncProcessingResponse(request?.Id ?? Guid.Empty, false) { Message =  ex.Message } ;
         }
     }
 

@@ -159,9 +159,10 @@ public class DependencyTests(SmallSiteFixture fixture) : IClassFixture<SmallSite
     [InlineData("dictionary", "umb://dictionary-item/00000000000000000000000000000000")]
     [InlineData("documentTypes", "umb://document-type/00000000000000000000000000000000")]
     [InlineData("memberGroups", null)]
-    public async Task ItemManagerApiGivesRootsAndNothingForUnknownTrees(string tree, string? udi)
+    [InlineData("dataTypes", null, "99999")]
+    public async Task ItemManagerApiGivesRootsAndNothingForUnknownTrees(string tree, string? udi, string id = "-1")
     {
-        var local = await PostEntity(tree, "-1");
+        var local = await PostEntity(tree, id);
 
         Assert.Equal(udi, (string?)local?.GetValue("udi", StringComparison.OrdinalIgnoreCase));
     }

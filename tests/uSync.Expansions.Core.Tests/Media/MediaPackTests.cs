@@ -301,6 +301,24 @@ public class MediaPackTests(TwoSites sites) : IClassFixture<TwoSites>
         Assert.Equal(files.Select(Path.GetFileName), files.Select(x => Read(B, x)));
     }
 
+    /// <summary>
+    ///  every replacement is made in the pack's copy of a view, the site's own view is left as it
+    ///  is, and the pack then differs from the site in that view alone.
+    /// </summary>
+    [Fact]
+    public void ExportedViewsTakeTheReplacementsInThePackOnly()
+    {
+        Write(A, "Views/swap/page.cshtml", "<title>Alpha</title><h1>Beta</h1>");
+        Write(A, "Views/swap/plain.cshtml", "plain");
+        var folder = Request(A).Folder!;
+
+        A.Get<SyncPackService>().ExportFiles(folder, new SyncPackFileOptions { Folders = ["~/Views/swap"], Replacements = ["(<title>)Alpha", "(<h1>)Beta"] });
+
+        Assert.Equal("<title>{siteName}</title><h1>{siteName}</h1>", File.ReadAllText(Path.Combine(folder, "Views", "swap", "page.cshtml")));
+        Assert.Equal("<title>Alpha</title><h1>Beta</h1>", Read(A, "Views/swap/page.cshtml"));
+        Assert.EndsWith(Path.Combine("Views", "swap", "page.cshtml"), Assert.Single(A.Get<SyncPackFileService>().CalculateChangedFiles(folder, ["Views"])));
+    }
+
     [Fact]
     public void HashReportsOnlyChangedFilesAndAppliesExclusions()
     {
