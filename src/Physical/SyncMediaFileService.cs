@@ -133,8 +133,6 @@ namespace uSync.Expansions.Core.Physical
                 {
                     SaveSafeMediaName(folder, source, safe);
                 }
-
-                sourceStream.Dispose();
             }
             else
             {
@@ -165,8 +163,6 @@ namespace uSync.Expansions.Core.Physical
                     {
                         SaveSafeMediaName(folder, fixedSource, safe);
                     }
-
-                    sourceStream.Dispose();
                 }
                 else
                 {

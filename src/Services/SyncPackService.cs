@@ -580,10 +580,11 @@ public sealed class SyncPackService
             // idx starts at the absolute page offset and is incremented before each update, so
             // progress is 1-based.
             var idx = request.PageNumber * request.PageSize;
+            var total = mediaKeys.Count();
             foreach (var mediaKey in page)
             {
                 idx++;
-                request.SendUpdate($"{mediaKey}", idx, mediaKeys.Count());
+                request.SendUpdate($"{mediaKey}", idx, total);
                 _mediaFileService.CopyMediaFile(mediaKey, tempFolder);
             }
 
@@ -628,10 +629,11 @@ public sealed class SyncPackService
             var tempFolder = GetTempFolder();
 
             var idx = request.PageNumber * request.PageSize;
+            var total = mediaFiles.Count();
             foreach (var mediaFile in page)
             {
                 idx++;
-                request.SendUpdate($"{mediaFile}", idx, mediaFiles.Count());                
+                request.SendUpdate($"{mediaFile}", idx, total);                
                 _mediaFileService.CopyMediaFile(mediaFile, tempFolder);
             }
 

@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -164,7 +165,7 @@ public class RestoreTests
         var points = site.Get<ISyncRestorePointService>();
         points.Delete(points.GetAll().Single(x => x.Key == kept).Id);
         // an archive with its restore file in a folder is not a restore point.
-        using (var nested = System.IO.Compression.ZipFile.Open(Zip(site, Guid.NewGuid()), System.IO.Compression.ZipArchiveMode.Create))
+        using (var nested = ZipFile.Open(Zip(site, Guid.NewGuid()), ZipArchiveMode.Create))
             using (var writer = new StreamWriter(nested.CreateEntry("inner/restore.json").Open())) writer.Write("{}");
 
         var scan = JObject.Parse(await site.Client.GetStringAsync(Api + "Scan"));
@@ -195,7 +196,7 @@ public class RestoreTests
         await using var site = await TestSite.StartAsync();
         PackSites.Seed(site);
         var id = await Create(site, "point");
-        using (var zip = System.IO.Compression.ZipFile.Open(Zip(site, id), System.IO.Compression.ZipArchiveMode.Update))
+        using (var zip = ZipFile.Open(Zip(site, id), ZipArchiveMode.Update))
         {
             var config = zip.Entries.First(x => x.FullName.Contains("Content") && x.Name.EndsWith(".config"));
             config.Delete();
