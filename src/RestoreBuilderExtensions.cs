@@ -148,15 +148,15 @@ internal class RestorePointManifestFilter : IManifestFilter
             Version = uSyncExpansions.LiveVersion,
             Scripts =
             [
-                WebPath.Combine("/App_Plugins/uSyncRestore/", "backoffice/uSyncRestore/dashboard.controller.js"),
-                WebPath.Combine("/App_Plugins/uSyncRestore/", "restore.service.js"),
-                WebPath.Combine("/App_Plugins/uSyncRestore/", "overlay/process.controller.js"),
-                WebPath.Combine("/App_Plugins/uSyncRestore/", "components/restore.table.component.js"),
-                WebPath.Combine("/App_Plugins/uSyncRestore/", "components/progress.component.js"),
-                WebPath.Combine("/App_Plugins/uSyncRestore/", "dialog/report.controller.js")
+                WebPath.Combine(uSyncRestorePoints.PluginFolder, "backoffice/uSyncRestore/dashboard.controller.js"),
+                WebPath.Combine(uSyncRestorePoints.PluginFolder, "restore.service.js"),
+                WebPath.Combine(uSyncRestorePoints.PluginFolder, "overlay/process.controller.js"),
+                WebPath.Combine(uSyncRestorePoints.PluginFolder, "components/restore.table.component.js"),
+                WebPath.Combine(uSyncRestorePoints.PluginFolder, "components/progress.component.js"),
+                WebPath.Combine(uSyncRestorePoints.PluginFolder, "dialog/report.controller.js")
             ],
             Stylesheets = [
-                WebPath.Combine("/App_Plugins/uSyncRestore/", "restore.css")
+                WebPath.Combine(uSyncRestorePoints.PluginFolder, "restore.css")
             ]
         });
     }
