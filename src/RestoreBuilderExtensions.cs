@@ -33,10 +33,10 @@ internal static class RestoreBuilderExtensions
         // RestorePointOptions, including RestoreFolder used for file storage below, comes from
         // uSync:Restore:Settings.
         builder.Services.AddOptions<RestorePointOptions>()
-            .Bind(builder.Config.GetSection("uSync:Restore:Settings"));
+            .Bind(builder.Config.GetSection(uSyncRestorePoints.Configuration.RestoreSettings));
 
         builder.Services.Configure<uSyncHandlerSetSettings>(uSyncRestorePoints.HandlerSet,
-            builder.Config.GetSection("uSync:Restore:Handlers"));
+            builder.Config.GetSection(uSyncRestorePoints.Configuration.HandlerSettings));
 
         // Defaults apply only when config leaves the lists empty, so any configured
         // DisabledHandlers entry skips every default in this block.
