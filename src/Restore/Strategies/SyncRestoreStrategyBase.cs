@@ -198,7 +198,7 @@ internal abstract class SyncRestoreStrategyBase
 
         // Temp clean-up is on by default; setting "restore_clean" to false keeps the folder and
         // stored reports.
-        if (request.Options.ValueOrDefault("restore_clean", true))
+        if (request.Options.ValueOrDefault(uSyncRestorePoints.Options.RestoreClean, true))
         {
             _restorePointService.CleanRestoreTemp(request.Id);
         }
