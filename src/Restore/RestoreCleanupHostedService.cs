@@ -57,8 +57,8 @@ internal class RestoreCleanupHostedService : RecurringHostedServiceBase
     {
         // Nothing happens when cleanup is switched off or this server should not run background
         // work.
-        if (_restorePointOptions.CleanUp == false
-            || RunsOnThisServer() == false)
+        if (!_restorePointOptions.CleanUp
+            || !RunsOnThisServer())
         {
             return Task.CompletedTask;
         }
