@@ -1070,7 +1070,7 @@ public sealed class SyncPackService
 
             // get a list of all the actions for this handler - these are the things that we want to do a second pass on. 
             var handlerActions = LoadActions(request.Folder)
-                .Where(x => x.Success && x.Change > 0 && x.HandlerAlias == handler.Alias).ToList();
+                .Where(x => x.Success && x.Change > ChangeType.NoChange && x.HandlerAlias == handler.Alias).ToList();
 
             var total = handlerActions.Count;
             if (handlerActions.Count > 0)
@@ -1108,7 +1108,7 @@ public sealed class SyncPackService
             if (_syncFileService.DirectoryExists(request.Folder))
             {
                 // do second pass on all those actions that are not complete, and could not finish first time round.
-                var actions = LoadActions(request.Folder).Where(x => x.Success && x.Change > 0).ToList();
+                var actions = LoadActions(request.Folder).Where(x => x.Success && x.Change > ChangeType.NoChange).ToList();
 
                 var total = actions.Count;
 
@@ -1169,7 +1169,7 @@ public sealed class SyncPackService
     private IEnumerable<uSyncAction> ProcessPostActions(SyncPackRequest request, IEnumerable<uSyncAction> actions)
     {
         var postImportActions = actions
-            .Where(x => x.Success && x.Change > 0 && !string.IsNullOrWhiteSpace(x.FileName))
+            .Where(x => x.Success && x.Change > ChangeType.NoChange && !string.IsNullOrWhiteSpace(x.FileName))
             .ToList();
 
         if (postImportActions.Count > 0)
