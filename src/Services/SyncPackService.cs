@@ -955,8 +955,8 @@ public sealed class SyncPackService
         {
             // The full media list is loaded on every page, so the total stays the same across
             // requests.
-            var temp = _packFileService.GetPackMediaFiles(request.Folder).ToList();
-            var mediaFiles = temp
+            var packMediaFiles = _packFileService.GetPackMediaFiles(request.Folder).ToList();
+            var mediaFiles = packMediaFiles
                 .GetPage(request.PageNumber, request.PageSize);
 
             var currentIndex = request.PageNumber * request.PageSize;
@@ -964,11 +964,11 @@ public sealed class SyncPackService
             {
                 // The index goes up before each update, so progress counts from 1.
                 currentIndex++;
-                request.SendUpdate(Path.GetFileNameWithoutExtension(file), currentIndex, temp.Count);
+                request.SendUpdate(Path.GetFileNameWithoutExtension(file), currentIndex, packMediaFiles.Count);
                 _mediaFileService.RestoreMediaFile(request.Folder, file);
             }
 
-            var total = temp.Count;
+            var total = packMediaFiles.Count;
             return SyncPackResponseHelper.Succeed(total, request.IsPagingComplete(total));
         }
     }
