@@ -15,13 +15,13 @@ public static class uSyncActionExtensions
         => actions?.Any(x => x.Change == ChangeType.Delete) == true;
 
     public static bool HasErrors(this IEnumerable<uSyncAction>? actions)
-        => actions?.Any(x => x.Success == false) == true;
+        => actions?.Any(x => !x.Success) == true;
 
     /// <summary>
     /// Null gives an empty sequence, so callers can enumerate without checking.
     /// </summary>
     public static IEnumerable<uSyncAction> SuccessfulActions(this IEnumerable<uSyncAction>? actions)
-        => actions?.Where(x => x.Success == true) ?? Enumerable.Empty<uSyncAction>();
+        => actions?.Where(x => x.Success) ?? Enumerable.Empty<uSyncAction>();
 
 
     /// <summary>

@@ -42,7 +42,7 @@ public static class uSyncPath
             .Replace(new string(Path.DirectorySeparatorChar, 2), Path.DirectorySeparatorChar.ToString())
         );
 
-        return (trimEnd == true) ? clean.TrimEnd(Path.DirectorySeparatorChar) : clean;
+        return trimEnd ? clean.TrimEnd(Path.DirectorySeparatorChar) : clean;
     }
 
 

@@ -259,8 +259,8 @@ public sealed class SyncPackService
         // applies. Any of these changes the exported XML, so a cached node would not match.
         if (string.IsNullOrWhiteSpace(settings.GetSetting("Cultures", string.Empty))
             && string.IsNullOrWhiteSpace(settings.GetSetting("releaseDate", string.Empty))
-            && settings.GetSetting<bool>("IncludeContent", false) == false
-            && settings.GetSetting<bool>("IgnoreSortOrder", false) == false)
+            && !settings.GetSetting<bool>("IncludeContent", false)
+            && !settings.GetSetting<bool>("IgnoreSortOrder", false))
         {
             // only use the cache if we are not including the children or cultures. 
 
