@@ -71,11 +71,11 @@ public class MediaFileSerializer : SyncSerializerBase<MediaFile>, ISyncSerialize
                 {
                     // MD5 is used unless only FIPS algorithms are allowed, then SHA1; two sites
                     // compare equal only if both use the same algorithm.
-                    using (var md5 = !CryptoConfig.AllowOnlyFipsAlgorithms ? MD5.Create() : (HashAlgorithm)SHA1.Create())
+                    using (var hasher = !CryptoConfig.AllowOnlyFipsAlgorithms ? MD5.Create() : (HashAlgorithm)SHA1.Create())
                     {
                         // Hash from the start of the stream.
                         s.Seek(0, SeekOrigin.Begin);
-                        var hash = md5.ComputeHash(s);
+                        var hash = hasher.ComputeHash(s);
                         return new XElement("FileHash", hash);
                     }
                 }
@@ -94,8 +94,8 @@ public class MediaFileSerializer : SyncSerializerBase<MediaFile>, ISyncSerialize
     {
         // Only the path is read back from the XML; key and hash are ignored and the file is not
         // written.
-        var attempt = new MediaFile(node.GetAlias());
-        return SyncAttempt<MediaFile>.Succeed(attempt.FilePath, attempt, typeof(MediaFile), ChangeType.Import);
+        var mediaFile = new MediaFile(node.GetAlias());
+        return SyncAttempt<MediaFile>.Succeed(mediaFile.FilePath, mediaFile, typeof(MediaFile), ChangeType.Import);
     }
 
     // never find by key
