@@ -136,11 +136,11 @@ public class SyncPackFileService
     {
         var entries = new XElement("Files");
 
-        int p = 0;
+        int folderNumber = 0;
         foreach (var folder in folders)
         {
-            p++;
-            request.Callbacks?.Update.Invoke($"Hashing {Path.GetFileName(folder)}", p, folders.Length);
+            folderNumber++;
+            request.Callbacks?.Update.Invoke($"Hashing {Path.GetFileName(folder)}", folderNumber, folders.Length);
 
             entries.Add(GetFolderHashes(folder, string.IsNullOrWhiteSpace(root) ? _siteRoot : root));
         }
@@ -320,12 +320,12 @@ public class SyncPackFileService
 
         string assemblyName = node.Attribute("SiteAssemblyName").ValueOrDefault(string.Empty);
 
-        int p = 0;
+        int folderNumber = 0;
 
         foreach (var folder in folders)
         {
-            p++;
-            callbacks?.Update.Invoke($"Checking {p}/{folders.Count}", p, folders.Count);
+            folderNumber++;
+            callbacks?.Update.Invoke($"Checking {folderNumber}/{folders.Count}", folderNumber, folders.Count);
 
             changes.AddRange(GetChangesInFolderNode(folder, assemblyName));
         }
@@ -629,8 +629,8 @@ public class SyncPackFileService
             // write it!
             var fileName = Path.Combine(folder, file);
             _syncFileService.CreateFoldersForFile(fileName);
-            var withoutHistory = JsonConvert.SerializeObject(items);
-            _syncFileService.SaveFile(fileName, withoutHistory);
+            var json = JsonConvert.SerializeObject(items);
+            _syncFileService.SaveFile(fileName, json);
             return;
         }
 
