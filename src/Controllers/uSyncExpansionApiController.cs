@@ -26,11 +26,11 @@ namespace uSync.Expansions.Core.Controllers
 
         public uSyncExpansionApiController(
            uSyncService          uSyncService,
-            LicenceManager        completeManager,
+            LicenceManager        licenceManager,
             uSyncConfigService    uSyncConfigService)
         {
             _uSyncService = uSyncService;
-            _licenceManager = completeManager;
+            _licenceManager = licenceManager;
             _uSyncConfigService = uSyncConfigService;
         }
 
