@@ -132,8 +132,7 @@ namespace uSync.Expansions.Core.Controllers
         [HttpGet]
         public async Task<Licence> GetLicence(string product, string version)
         {
-            var licence = await _licenceManager.GetLicenceAsync();
-            return licence;
+            return await _licenceManager.GetLicenceAsync();
         }
 
         [HttpGet]
