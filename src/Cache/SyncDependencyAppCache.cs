@@ -181,7 +181,7 @@ public class SyncDependencyAppCache : IPersitingAppCache
         {
             var cacheFile = GetCacheFile(cacheOptions);
 
-            var loadedCache = new SyncDependencyCache
+            var cacheToSave = new SyncDependencyCache
             {
                 version = SyncDependencyCache.CacheVersion,
                 LastWrite = DateTime.Now,
@@ -192,11 +192,11 @@ public class SyncDependencyAppCache : IPersitingAppCache
             {
                 if (depItem.Value is SyncCachedDependency syncDep)
                 {
-                    loadedCache.Items[depItem.Key] = syncDep;
+                    cacheToSave.Items[depItem.Key] = syncDep;
                 }                        
             }
 
-            SaveCache(cacheFile, loadedCache);
+            SaveCache(cacheFile, cacheToSave);
         }
     }
 
