@@ -51,12 +51,12 @@ public sealed class SyncDependencyService
         var itemCount = request.Items.Count();
         // Offset of this page's first item, used only for progress reporting; page 2 of size 10
         // starts counting at 20.
-        var countPerPage = request.PageSize * request.PageNumber;
+        var pageOffset = request.PageSize * request.PageNumber;
 
 
         for (var i = 0; i < items.Count; i++)
         {
-            request.Callbacks?.Update.Invoke($"Calculating {items[i].Name}", countPerPage + i, itemCount);
+            request.Callbacks?.Update.Invoke($"Calculating {items[i].Name}", pageOffset + i, itemCount);
             // The shared existing list is updated as items are found, so a later item skips
             // dependencies an earlier one already added.
             results.AddRange(GetItemDependency(items[i], request.HandlerSet, existing));
