@@ -34,7 +34,7 @@ public class uSyncQueueTree : ISyncTreeNode
         => !_licenceManager.IsValidAsync("Queue", new Version(1, 0)).Result;
 
     /// <inheritdoc/>
-    public int Weight => 35;
+    public int Weight => uSyncExpansions.SortOrder.Audit;
 
     /// <inheritdoc/>
     public string Id => "uSyncQueue";
