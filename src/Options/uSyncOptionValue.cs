@@ -10,7 +10,7 @@ namespace uSync.Expansions.Core.Options;
 /// <summary>
 ///  Stores a name/value pair as part of the uSync options.
 /// </summary>
-[TableName("uSyncOptions")]
+[TableName(uSyncOptions.TableName)]
 [PrimaryKey("key", AutoIncrement = false)]
 [ExplicitColumns]
 public class uSyncOptionValue

@@ -23,7 +23,7 @@ public class uSyncOptionsCreateOptionsMigration : MigrationBase
     {
         // Guarded so the step does nothing when the table already exists; the name must match the
         // TableName on uSyncOptionValue.
-        if (!TableExists("uSyncOptions"))
+        if (!TableExists(uSyncOptions.TableName))
         {
             Create.Table<uSyncOptionValue>().Do();
         }

@@ -23,7 +23,7 @@ namespace uSync.Expansions.Core.Queue.Persistence;
 /// </summary>
 internal class uSyncLogEntryRepository : SyncReposistoryBase<SyncLogEntryDto, SyncLogEntry>, ISyncLogEntryRepository
 {
-    public uSyncLogEntryRepository(IScopeAccessor scopeAccessor, ILogger<SyncReposistoryBase<SyncLogEntryDto, SyncLogEntry>> logger) : base(scopeAccessor, logger, "uSyncAuditLog")
+    public uSyncLogEntryRepository(IScopeAccessor scopeAccessor, ILogger<SyncReposistoryBase<SyncLogEntryDto, SyncLogEntry>> logger) : base(scopeAccessor, logger, uSyncExpansions.Queue.LogTable)
     { }
     public IEnumerable<SyncLogEntry> GetOldEntries(int daysOld)
     {

@@ -25,7 +25,7 @@ internal class uSyncQueueRepository : SyncReposistoryBase<QueuedItemDto, QueuedI
     // we lock all the database calls to stop locking from SQLCE they are very file locky.
     private object _lock = new object();
 
-    public uSyncQueueRepository(IScopeAccessor scopeAccessor, ILogger<SyncReposistoryBase<QueuedItemDto, QueuedItem>> logger) : base(scopeAccessor, logger, "uSyncQueue")
+    public uSyncQueueRepository(IScopeAccessor scopeAccessor, ILogger<SyncReposistoryBase<QueuedItemDto, QueuedItem>> logger) : base(scopeAccessor, logger, uSyncExpansions.Queue.QueueTable)
     { }
 
     public QueuedItem Peek(Guid key, bool force)

@@ -13,7 +13,7 @@ internal class QueueCreateJobTableMigration : MigrationBase
     protected override void Migrate()
     {
         // Skipped when the audit table already exists, so a rerun leaves existing log rows alone.
-        if (!TableExists("uSyncAuditLog"))
+        if (!TableExists(uSyncExpansions.Queue.LogTable))
         {
             Create.Table<SyncLogEntryDto>(false).Do();
         }

@@ -14,7 +14,7 @@ internal class QueueCreateTableMigration : MigrationBase
     {
         // The table is created only when missing, so re-running this migration on a database that
         // already has it does nothing.
-        if (!TableExists("uSyncQueue"))
+        if (!TableExists(uSyncExpansions.Queue.QueueTable))
         {
             Create.Table<QueuedItemDto>(false).Do();
         }

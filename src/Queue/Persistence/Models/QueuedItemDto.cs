@@ -7,7 +7,7 @@ namespace uSync.Expansions.Core.Queue.Persistence.Models;
 /// <summary>
 /// The table name must match the name passed to the base class in uSyncQueueRepository.
 /// </summary>
-[TableName("uSyncQueue")]
+[TableName(uSyncExpansions.Queue.QueueTable)]
 [PrimaryKey("id", AutoIncrement = true)]
 public class QueuedItemDto
 {

@@ -8,7 +8,7 @@ namespace uSync.Expansions.Core.Queue.Persistence.Models;
 /// ExplicitColumns means only properties marked Column are mapped, so a new property needs the
 /// attribute to be stored.
 /// </summary>
-[TableName("uSyncAuditLog")]
+[TableName(uSyncExpansions.Queue.LogTable)]
 [PrimaryKey("id", AutoIncrement = true)]
 [ExplicitColumns]
 public class SyncLogEntryDto
