@@ -132,19 +132,19 @@ internal static class QueueBuilderExtensions
                 Version = uSyncExpansions.LiveVersion,
                 Scripts =
                 [
-                    WebPath.Combine("/App_Plugins/uSyncQueue/", "queue.service.js"),
-                    WebPath.Combine("/App_Plugins/uSyncQueue/", "queue.hub.js"),
-                    WebPath.Combine("/App_Plugins/uSyncQueue/", "backoffice/uSyncQueue/dashboard.controller.js"),
-                    WebPath.Combine("/App_Plugins/uSyncQueue/", "dashboards/default.dashboard.controller.js"),
-                    WebPath.Combine("/App_Plugins/uSyncQueue/", "dashboards/settings.dashboard.controller.js"),
-                    WebPath.Combine("/App_Plugins/uSyncQueue/", "components/progress.component.js"),
-                    WebPath.Combine("/App_Plugins/uSyncQueue/", "components/jobs.table.component.js"),
-                    WebPath.Combine("/App_Plugins/uSyncQueue/", "components/jobs.table.view.component.js"),
-                    WebPath.Combine("/App_Plugins/uSyncQueue/", "components/results.component.js"),
-                    WebPath.Combine("/App_Plugins/uSyncQueue/", "dialogs/job.dialog.controller.js")
+                    WebPath.Combine(uSyncExpansions.Queue.PluginFolder, "queue.service.js"),
+                    WebPath.Combine(uSyncExpansions.Queue.PluginFolder, "queue.hub.js"),
+                    WebPath.Combine(uSyncExpansions.Queue.PluginFolder, "backoffice/uSyncQueue/dashboard.controller.js"),
+                    WebPath.Combine(uSyncExpansions.Queue.PluginFolder, "dashboards/default.dashboard.controller.js"),
+                    WebPath.Combine(uSyncExpansions.Queue.PluginFolder, "dashboards/settings.dashboard.controller.js"),
+                    WebPath.Combine(uSyncExpansions.Queue.PluginFolder, "components/progress.component.js"),
+                    WebPath.Combine(uSyncExpansions.Queue.PluginFolder, "components/jobs.table.component.js"),
+                    WebPath.Combine(uSyncExpansions.Queue.PluginFolder, "components/jobs.table.view.component.js"),
+                    WebPath.Combine(uSyncExpansions.Queue.PluginFolder, "components/results.component.js"),
+                    WebPath.Combine(uSyncExpansions.Queue.PluginFolder, "dialogs/job.dialog.controller.js")
                 ],
                 Stylesheets = [
-                    WebPath.Combine("/App_Plugins/uSyncQueue/", "queue.css")
+                    WebPath.Combine(uSyncExpansions.Queue.PluginFolder, "queue.css")
                 ]
             });
         }
