@@ -26,9 +26,9 @@ public static class SyncProcessingExtensions
 
         // Gives null for an unknown alias or the last action, meaning there is nothing left to
         // run.
-        var currentIndex = strategy.Actions.IndexOf(current) + 1;
-        if (currentIndex < strategy.Actions.Count)
-            return strategy.Actions[currentIndex];
+        var nextIndex = strategy.Actions.IndexOf(current) + 1;
+        if (nextIndex < strategy.Actions.Count)
+            return strategy.Actions[nextIndex];
 
         return null;
     }
@@ -44,9 +44,9 @@ public static class SyncProcessingExtensions
         if (current is null) return null;
 
         // Same rule as FindNextAction: null after the last step or for an unknown step.
-        var currentIndex = action.Steps.IndexOf(current) + 1;
-        if (currentIndex < action.Steps.Count)
-            return action.Steps[currentIndex];
+        var nextIndex = action.Steps.IndexOf(current) + 1;
+        if (nextIndex < action.Steps.Count)
+            return action.Steps[nextIndex];
 
         return null;
     }
