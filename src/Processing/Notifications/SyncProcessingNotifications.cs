@@ -78,9 +78,9 @@ public class SyncProcessingErrorNotification : INotification
     public Guid RequestId { get; set; }
     public string ErrorMessage { get; set; }
 
-    public SyncProcessingErrorNotification(Guid guid, string message)
+    public SyncProcessingErrorNotification(Guid requestId, string message)
     {
-        RequestId = guid;
+        RequestId = requestId;
         ErrorMessage = message;
     }
 }

@@ -25,7 +25,7 @@ public interface ISyncLogEntryService :
     PagedResult<SyncLogEntry> PagedByStatus(LogEntrtyStatus status, int page, int pageSize);
     PagedResult<SyncLogEntry> PagedByStatusRange(LogEntrtyStatus from, LogEntrtyStatus to, int page, int pageSize);
 
-    void Delete(int[] ints);
+    void Delete(int[] ids);
 
     /// <summary>
     /// Entries older than the given number of days.

@@ -91,12 +91,12 @@ internal class uSyncQueueService : SyncBaseService<QueuedItem, QueuedItemDto>, I
 
 
         using var scope = scopeProvider.CreateCoreScope(autoComplete: true);
-        var q =  _repository.Enqueue(item);
+        var queuedItem = _repository.Enqueue(item);
 
         // The notification carries the item passed in, not the value the repository returned.
         _eventAggregator.Publish(new ItemQueuedNotification(item));
 
-        return q;
+        return queuedItem;
     }
 
     public IEnumerable<QueuedItem> List()
