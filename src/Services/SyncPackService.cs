@@ -1609,10 +1609,10 @@ public sealed class SyncPackService
     {
         using (_profilingLogger.LogRequestMethod(nameof(CreateRestorePoint), request))
         {
-            var restoreAlias = request.AdditionalData.ValueOrDefault("restore_alias", "");
-            var restoreStep = request.AdditionalData.ValueOrDefault("restore_step", "");
-            var restorePage = request.AdditionalData.ValueOrDefault("restore_page", 0);
-            var restoreClean = request.AdditionalData.ValueOrDefault("restore_clean", false);
+            var restoreAlias = request.AdditionalData.ValueOrDefault(Restore.uSyncRestorePoints.Options.RestoreAlias, "");
+            var restoreStep = request.AdditionalData.ValueOrDefault(Restore.uSyncRestorePoints.Options.RestoreStep, "");
+            var restorePage = request.AdditionalData.ValueOrDefault(Restore.uSyncRestorePoints.Options.RestorePage, 0);
+            var restoreClean = request.AdditionalData.ValueOrDefault(Restore.uSyncRestorePoints.Options.RestoreClean, false);
 
             // Progress is reported against a fixed total of 25.
             request.Callbacks?.Update($"Creating Restore point || {restoreAlias} - {restoreStep} / {restorePage} ", restorePage, 25);             
@@ -1637,10 +1637,10 @@ public sealed class SyncPackService
             var response = new SyncPackResponse(true) { Success = true, AllPagesProcessed = processingResponse.Complete };
             // The next alias, step and page are returned, so the caller can send them back on the
             // next request. The restore_clean value is passed through unchanged.
-            response.AdditionalData.TryAdd("restore_alias", processingResponse.Next.Alias);
-            response.AdditionalData.TryAdd("restore_step", processingResponse.Next.Step);
-            response.AdditionalData.TryAdd("restore_page", processingResponse.Next.Page);
-            response.AdditionalData.TryAdd("restore_clean", restoreClean);
+            response.AdditionalData.TryAdd(Restore.uSyncRestorePoints.Options.RestoreAlias, processingResponse.Next.Alias);
+            response.AdditionalData.TryAdd(Restore.uSyncRestorePoints.Options.RestoreStep, processingResponse.Next.Step);
+            response.AdditionalData.TryAdd(Restore.uSyncRestorePoints.Options.RestorePage, processingResponse.Next.Page);
+            response.AdditionalData.TryAdd(Restore.uSyncRestorePoints.Options.RestoreClean, restoreClean);
 
             return response;
         }
